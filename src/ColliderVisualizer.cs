@@ -114,7 +114,7 @@ public class ColliderVisualizer : MonoBehaviour
         // Draw all enemy bullets
         if (EnemyManager.Instance != null)
         {
-            EnemyBullet[] enemyBullets = EnemyManager.Instance.GetActiveBullets();
+            EnemyBullet[] enemyBullets = EnemyManager.Instance.GetActiveBullets().ToArray();
             foreach (EnemyBullet bullet in enemyBullets)
             {
                 // Entries that are destroyed or inactive are skipped.

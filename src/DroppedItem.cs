@@ -74,7 +74,7 @@ public class DroppedItem : MonoBehaviour
         // Assign sprite based on item type
         if (spriteRenderer != null)
         {
-            if (type == ItemDropSystem.ItemType.Gold && coinSprites != null && coinSprites.Length > 0)
+            if (type == ItemDropSystem.ItemType.Coin && coinSprites != null && coinSprites.Length > 0)
             {
                 activeSprites = coinSprites;
                 spriteRenderer.sprite = coinSprites[0];

@@ -108,6 +108,7 @@ public partial class PauseMenu : MonoBehaviour
     /// Subscribing here and attaching right away covers both the scene already loaded and every
     /// later scene. It is only safe to run once, since a second call would add the handler twice.
     /// </summary>
+    [RuntimeInitializeOnLoadMethod]
     private static void AutoSetup()
     {
         SceneManager.sceneLoaded += OnSceneLoaded;

@@ -297,7 +297,7 @@ public class RewardManager : MonoBehaviour
                 // 해당 마일스톤에 연결된 보상이 있으면 해금
                 foreach (var reward in allRewards)
                 {
-                    if (reward.unlockType == RewardData.UnlockType.Score && reward.unlockRequirement <= totalScore)
+                    if (reward.unlockType == RewardData.UnlockType.ScoreMilestone && reward.unlockRequirement <= totalScore)
                     {
                         UnlockReward(reward);
                     }

@@ -1,0 +1,70 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The screen shown after the player's ship is destroyed: "GAME OVER" and the final score.
+/// </summary>
+public class GameOverScreen : MonoBehaviour
+{
+    /// <summary>True while the screen is up; the pause menu ignores input then.</summary>
+    public static bool IsGameOver { get; private set; }
+
+    public static void Show()
+    {
+        if (IsGameOver) return;
+        IsGameOver = true;
+        new GameObject("GameOverScreen").AddComponent<GameOverScreen>();
+        Debug.Log("[GameOverScreen] Game over");
+    }
+
+    private void Start()
+    {
+        GameObject canvasObj = new GameObject("GameOverCanvas");
+        canvasObj.transform.SetParent(transform, false);
+        Canvas canvas = canvasObj.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        // Above the pause menu (100).
+        canvas.sortingOrder = 200;
+        CanvasScaler scaler = canvasObj.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+        scaler.referenceResolution = new Vector2(1920, 1080);
+        scaler.matchWidthOrHeight = 0.5f;
+
+        GameObject dim = new GameObject("Dim");
+        dim.transform.SetParent(canvasObj.transform, false);
+        dim.AddComponent<Image>().color = UITheme.PanelOverlay;
+        RectTransform dimRect = dim.GetComponent<RectTransform>();
+        dimRect.anchorMin = Vector2.zero;
+        dimRect.anchorMax = Vector2.one;
+        dimRect.offsetMin = Vector2.zero;
+        dimRect.offsetMax = Vector2.zero;
+
+        CreateText(canvasObj.transform, "GAME OVER", new Vector2(0, 80), 96, UITheme.HealthBarCritical);
+        if (GameUIManager.Instance != null)
+            CreateText(canvasObj.transform, "SCORE: " + GameUIManager.Instance.GetScore(), new Vector2(0, -30), 44, UITheme.TextColor);
+    }
+
+    private void CreateText(Transform parent, string text, Vector2 position, int fontSize, Color color)
+    {
+        GameObject obj = new GameObject("Text_" + text);
+        obj.transform.SetParent(parent, false);
+        Text t = obj.AddComponent<Text>();
+        t.text = text;
+        t.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+        t.fontSize = fontSize;
+        t.fontStyle = FontStyle.Bold;
+        t.color = color;
+        t.alignment = TextAnchor.MiddleCenter;
+        RectTransform rect = obj.GetComponent<RectTransform>();
+        rect.anchorMin = new Vector2(0.5f, 0.5f);
+        rect.anchorMax = new Vector2(0.5f, 0.5f);
+        rect.anchoredPosition = position;
+        rect.sizeDelta = new Vector2(1000, 120);
+    }
+
+    private void OnDestroy()
+    {
+        // Leaving the scene destroys the screen and ends the game-over state with it.
+        IsGameOver = false;
+    }
+}

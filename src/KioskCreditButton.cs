@@ -1,0 +1,78 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The kiosk sprite of the upgrade shop: it grows and brightens on hover and pulses with a click
+/// sound when clicked. The shop runs with time stopped, so the animation uses unscaled time.
+/// </summary>
+public class KioskCreditButton : MonoBehaviour
+{
+    private const string KioskPath = "ShootingTextures/upgrade/kiosk";
+    private const float HoverScale = 1.08f;
+    private const float PressScale = 0.94f;
+    private static readonly Color IdleColor = new Color(0.85f, 0.85f, 0.85f, 1f);
+    // Shown when the kiosk art is missing, so the area is still visible.
+    private static readonly Color PlaceholderColor = new Color(0.1f, 0.25f, 0.35f, 0.6f);
+    private static readonly Color PlaceholderHover = new Color(0.15f, 0.4f, 0.55f, 0.8f);
+
+    private Image kiosk;
+    private RectTransform kioskRT;
+    private bool hasArt;
+    private bool hovered;
+    private Coroutine pulse;
+
+    public void Init(Image kioskSprite)
+    {
+        kiosk = kioskSprite;
+        kioskRT = kiosk.GetComponent<RectTransform>();
+        Sprite s = Resources.Load<Sprite>(KioskPath);
+        if (s == null)
+        {
+            Texture2D tex = Resources.Load<Texture2D>(KioskPath);
+            if (tex != null) s = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);
+        }
+        hasArt = s != null;
+        kiosk.sprite = s;
+        kiosk.color = hasArt ? IdleColor : PlaceholderColor;
+    }
+
+    public void OnHoverEnter()
+    {
+        if (kiosk == null) return;
+        hovered = true;
+        kiosk.color = hasArt ? Color.white : PlaceholderHover;
+        kioskRT.localScale = Vector3.one * HoverScale;
+    }
+
+    public void OnHoverExit()
+    {
+        if (kiosk == null) return;
+        hovered = false;
+        kiosk.color = hasArt ? IdleColor : PlaceholderColor;
+        kioskRT.localScale = Vector3.one;
+    }
+
+    public void OnClick()
+    {
+        if (kiosk == null) return;
+        UISound.PlayClick();
+        Debug.Log("[KioskCreditButton] Clicked");
+        if (pulse != null) StopCoroutine(pulse);
+        pulse = StartCoroutine(Pulse());
+    }
+
+    IEnumerator Pulse()
+    {
+        const float duration = 0.15f;
+        float from = PressScale;
+        float to = hovered ? HoverScale : 1f;
+        for (float t = 0f; t < duration; t += Time.unscaledDeltaTime)
+        {
+            kioskRT.localScale = Vector3.one * Mathf.Lerp(from, to, t / duration);
+            yield return null;
+        }
+        kioskRT.localScale = Vector3.one * (hovered ? HoverScale : 1f);
+        pulse = null;
+    }
+}
