@@ -1,4 +1,7 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.UI;
 
 /// <summary>
 /// Start of the battle scene ("ShootingScene"). Holds the HUD layout fractions (screen-height
@@ -24,7 +27,78 @@ public class ShootingSceneSetup : MonoBehaviour
             return;
         }
         Instance = this;
-        // The scene objects are created here (see JOBS.md, battle scene).
+        BuildScene();
+    }
+
+    /// <summary>
+    /// Creates what the battle scene holds and nothing else creates: the player, the managers, the
+    /// HUD and the layouts. StageManager makes its own systems in Start, and PauseMenu attaches itself.
+    /// </summary>
+    private void BuildScene()
+    {
+        // Kept from an earlier scene (DontDestroyOnLoad) when there is one.
+        if (RewardManager.Instance == null) Make<RewardManager>();
+        if (BGMManager.Instance == null) Make<BGMManager>();
+        if (UISound.Instance == null) Make<UISound>();
+        if (FindFirstObjectByType<EventSystem>() == null)
+            new GameObject("EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<InputSystemUIInputModule>();
+
+        Make<GameBoundary>();
+        Make<GameBoundaryClipMask>();
+        Make<ParallaxBackground>();
+        Make<GameAreaFrame>();
+        Make<CameraShake>();
+        GameUIManager ui = Make<GameUIManager>();
+        BuildStatusTexts(ui);
+
+        GameObject player = new GameObject("Player");
+        player.tag = "Player";
+        player.AddComponent<SpriteRenderer>();
+        player.AddComponent<PlayerController>();
+
+        Make<StageManager>();
+        Make<CombatHeartGauge>();
+        Make<BattleUILayout>();
+        Make<UpgradeTestLayout>();
+        Make<BuyBGMTestLayout>();
+        Make<HelpMenu>();
+    }
+
+    private static T Make<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    // The score, lives and wave texts that GameUIManager writes to, in the top-left corner.
+    private static void BuildStatusTexts(GameUIManager ui)
+    {
+        GameObject canvasObj = new GameObject("StatusCanvas");
+        canvasObj.transform.SetParent(ui.transform, false);
+        Canvas canvas = canvasObj.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.sortingOrder = 10;
+        CanvasScaler scaler = canvasObj.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+        scaler.referenceResolution = new Vector2(1920, 1080);
+        ui.scoreText = StatusText(canvasObj.transform, "Score", 0, ui);
+        ui.livesText = StatusText(canvasObj.transform, "Lives", 1, ui);
+        ui.waveText = StatusText(canvasObj.transform, "Wave", 2, ui);
+    }
+
+    private static Text StatusText(Transform parent, string name, int row, GameUIManager ui)
+    {
+        GameObject obj = new GameObject(name + "Text");
+        obj.transform.SetParent(parent, false);
+        Text text = obj.AddComponent<Text>();
+        text.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+        text.fontSize = ui.fontSize;
+        text.color = ui.textColor;
+        text.alignment = TextAnchor.UpperLeft;
+        RectTransform rt = obj.GetComponent<RectTransform>();
+        rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0f, 1f);
+        rt.anchoredPosition = new Vector2(20f, -20f - row * (ui.fontSize + 8f));
+        rt.sizeDelta = new Vector2(400f, ui.fontSize + 8f);
+        return text;
     }
 
     void OnDestroy()
