@@ -12,7 +12,8 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        internal static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        private static readonly string DefaultRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+        internal static string Root = DefaultRoot;
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static Dictionary<string, string[]> placeholders;
 
@@ -38,7 +39,7 @@ namespace UnityEngine
 
         internal static void Reset(string root)
         {
-            if (root != null) Root = root;
+            Root = root ?? DefaultRoot;
             cache.Clear();
             placeholders = null;
         }

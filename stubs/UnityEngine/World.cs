@@ -35,9 +35,15 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => Objects.Add(go);
 
+        // Unloads everything, as quitting does: OnDisable and OnDestroy run, then all is forgotten.
         internal static void Reset()
         {
-            foreach (GameObject go in Objects) go.destroyed = true;
+            foreach (GameObject go in AllObjects().Where(g => g.transform.parent == null)) DestroyNow(go);
+            foreach (GameObject go in Objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             Objects.Clear(); Coroutines.Clear(); Invokes.Clear(); destroyQueue.Clear(); startQueue.Clear();
         }
 
@@ -219,7 +225,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in startQueue.ToList())
             {
-                if (mb.destroyed) { startQueue.Remove(mb); continue; }
+                if (mb.destroyed || PendingDestroy(mb)) { startQueue.Remove(mb); continue; }
                 if (!mb.enabled || !mb.gameObject.activeInHierarchy) continue;
                 startQueue.Remove(mb);
                 mb.startQueued = false;
@@ -228,6 +234,10 @@ namespace UnityEngine
                 if (r is IEnumerator routine) mb.StartCoroutine(routine);
             }
         }
+
+        // Destroyed in Awake or OnEnable: Unity never starts it.
+        private static bool PendingDestroy(MonoBehaviour mb) =>
+            destroyQueue.Exists(d => d.at <= Time.time + 1e-5f && (d.obj == mb || d.obj == mb.gameObject));
 
         private static void RunInvokes()
         {

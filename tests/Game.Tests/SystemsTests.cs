@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Test mode off and a test's own Resources folder removed after each test.</summary>
+public abstract class SystemsTest : EngineTest, IDisposable
+{
+    private string resources;
+
+    // A Resources folder holding only the art placeholder list given.
+    protected void UseResources(string placeholders)
+    {
+        resources = Path.Combine(Path.GetTempPath(), $"res-{Guid.NewGuid():N}");
+        Directory.CreateDirectory(resources);
+        File.WriteAllText(Path.Combine(resources, "placeholders.txt"), placeholders);
+        StandIn.Reset(resourcesFolder: resources, prefsFile: PrefsFile, seed: 1);
+    }
+
+    public new void Dispose()
+    {
+        TestModeManager.IsTestMode = false;
+        base.Dispose();
+        if (resources != null) Directory.Delete(resources, true);
+    }
+}
+
+public class BombAndBossTests : SystemsTest
+{
+    // A Boss with one idle frame, configured as a stage does; x 0 is past its arrival point, so
+    // it is active (hittable) after its first frame.
+    private static Boss ActiveBoss(int hp)
+    {
+        Boss boss = Make<Boss>();
+        Sprite idle = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 8f);
+        boss.SetSprites(new[] { idle }, null, null, null, null, false);
+        boss.ConfigureForStage(hp, 1f, 0f, 1f, 1f, 1f, 5f);
+        Frames(1);
+        return boss;
+    }
+
+    // The battle stage in test mode: StageManager makes the BombSystem and lifts the input block.
+    private static BombSystem StageBombs()
+    {
+        TestModeManager.IsTestMode = true;
+        Make<StageManager>();
+        Frames(10);
+        Assert.False(StageManager.IsInputBlocked);
+        return BombSystem.Instance;
+    }
+
+    [Fact]
+    public void BombKeyUsesOneFromTheStockAndDoesNothingWithoutBombs()
+    {
+        BombSystem bombs = StageBombs();
+        Tap("X");
+        Assert.False(bombs.IsCutInPlaying);
+        bombs.AddBomb();
+        bombs.AddBomb();
+        Tap("X");
+        Assert.True(bombs.IsCutInPlaying);
+        Assert.Equal(1, bombs.GetBombCount());
+    }
+
+    [Fact]
+    public void AfterTheCutInTheBossTakesBombDamageAndTheUseIsRecorded()
+    {
+        Make<RewardManager>();
+        BombSystem bombs = StageBombs();
+        Boss boss = ActiveBoss(100);
+        bombs.AddBomb();
+        Tap("X");
+        Assert.Equal(100, boss.GetCurrentHP());
+        Frames(80);
+        Assert.False(bombs.IsCutInPlaying);
+        Assert.Equal(100 - bombs.bombDamage, boss.GetCurrentHP());
+        Assert.Equal(1, PlayerPrefs.GetInt("BombUses"));
+    }
+
+    // StageManager subscribes to OnBossDefeated only for a boss it spawned from a prefab, so the
+    // rule is checked at the boss: its death sequence ends by invoking the handler once.
+    [Fact]
+    public void ABossKilledByHitsReportsItsDefeatOnceAfterItsDeathSequence()
+    {
+        Boss boss = ActiveBoss(3);
+        int defeats = 0;
+        boss.OnBossDefeated += () => defeats++;
+        boss.TakeHit(2);
+        boss.TakeHit(1);
+        Assert.False(boss.IsHittable());
+        Frames(60);
+        Assert.Equal(0, defeats);
+        Frames(120);
+        Assert.Equal(1, defeats);
+        Assert.True(boss == null);
+    }
+}
+
+public class SoundTests : SystemsTest
+{
+    private const string Bought = "Sounds/BGM2/グロの気持ち", NotBought = "Sounds/BGM2/宇宙は今日も平和";
+
+    [Fact]
+    public void OwnedTracksAreTheStageTracksAndTheSavedPurchases()
+    {
+        PlayerPrefs.SetInt("BGMOwned_" + Bought, 1);
+        BGMManager bgm = Make<BGMManager>();
+        string[] owned = bgm.GetOwnedBattleTracks();
+        for (int stage = 1; stage <= 4; stage++)
+        {
+            bgm.PlayStageBGM(stage);
+            Assert.Contains(bgm.BattleBGMPath, owned);
+        }
+        Assert.Contains(Bought, owned);
+        Assert.DoesNotContain(NotBought, owned);
+    }
+
+    [Fact]
+    public void AnUnownedPreviewStopsAtItsCutOffEvenWithTimeStoppedAndAnOwnedOneGoesOn()
+    {
+        UseResources($"audio | {Bought} | 30\naudio | {NotBought} | 30\n");
+        BGMManager bgm = Make<BGMManager>();
+        Time.timeScale = 0f;
+        bgm.PreviewBGM(NotBought, false);
+        Frames(9 * 60);
+        Assert.True(bgm.IsPreviewing && bgm.GetAudioSource().isPlaying);
+        Frames(2 * 60);
+        Assert.False(bgm.IsPreviewing);
+        Assert.False(bgm.GetAudioSource().isPlaying);
+
+        bgm.PreviewBGM(Bought, true);
+        Frames(11 * 60);
+        Assert.True(bgm.IsPreviewing && bgm.GetAudioSource().isPlaying);
+    }
+
+    [Fact]
+    public void EffectsVolumeIsSavedAndReadBackAfterARestart()
+    {
+        Make<UISound>().SetEffectsVolume(0.3f);
+        StandIn.Reset(prefsFile: PrefsFile, seed: 1);
+        Assert.Equal(0.3f, Make<UISound>().GetEffectsVolume(), 3);
+    }
+}
+
+public class PauseMenuTests : SystemsTest
+{
+    // A battle scene holding only the sound managers; the menu attaches itself on load.
+    private static void LoadBattleScene()
+    {
+        StandIn.RegisterScene("ShootingScene", () => { Make<BGMManager>(); Make<UISound>(); });
+        StandIn.LoadScene("ShootingScene");
+        Frames(1);
+        Assert.True(PauseMenu.Instance != null);
+    }
+
+    [Fact]
+    public void EscPausesAndInSettingsRightRaisesBgmAndShiftRightTheEffects()
+    {
+        LoadBattleScene();
+        UISound.Instance.SetEffectsVolume(0.5f);
+        Tap("Escape");
+        Assert.True(PauseMenu.IsPaused);
+        Assert.Equal(0f, Time.timeScale);
+        Tap("DownArrow");
+        Tap("Enter");
+        Tap("RightArrow");
+        StandIn.KeyDown("Shift");
+        Tap("RightArrow");
+        StandIn.KeyUp("Shift");
+        Assert.Equal(0.6f, BGMManager.Instance.GetBGMVolume(), 3);
+        Assert.Equal(0.6f, UISound.EffectsVolume, 3);
+    }
+
+    [Fact]
+    public void EscDoesNotPauseOnceTheGameOverScreenIsUp()
+    {
+        LoadBattleScene();
+        GameOverScreen.Show();
+        Frames(1);
+        Tap("Escape");
+        Assert.False(PauseMenu.IsPaused);
+        Assert.Equal(1f, Time.timeScale);
+    }
+}
