@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 
 public class StageSelectionSetup : MonoBehaviour
 {
@@ -55,6 +56,7 @@ public class StageSelectionSetup : MonoBehaviour
     void Start()
     {
         Cursor.visible = false;
+        OnPlanetClicked += StartSelectedStage;
 
         // Pre-warm shaders by loading them from Resources first
         PreWarmShader("Shaders/GlobeShader");
@@ -393,6 +395,14 @@ public class StageSelectionSetup : MonoBehaviour
         OnPlanetClicked = null;
         OnZoomStarted = null;
         OnBackPressed = null;
+    }
+
+    // A stage planet ("Stage1".."Stage4") starts the battle scene at that stage.
+    static void StartSelectedStage(string planetName)
+    {
+        if (!planetName.StartsWith("Stage") || !int.TryParse(planetName.Substring(5), out int stage)) return;
+        StageManager.SelectedStage = stage;
+        SceneManager.LoadScene("ShootingScene");
     }
 
     static void PreWarmShader(string resourcePath)
