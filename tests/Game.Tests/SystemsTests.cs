@@ -144,9 +144,11 @@ public class SoundTests : SystemsTest
 
 public class PauseMenuTests : SystemsTest
 {
-    // A battle scene holding only the sound managers; the menu attaches itself on load.
+    // A battle scene holding only the sound managers; the menu attaches itself on load. The mouse
+    // rests in a corner, off the menu's buttons.
     private static void LoadBattleScene()
     {
+        StandIn.MoveMouse(0, 0);
         StandIn.RegisterScene("ShootingScene", () => { Make<BGMManager>(); Make<UISound>(); });
         StandIn.LoadScene("ShootingScene");
         Frames(1);
