@@ -22,9 +22,37 @@ public abstract class EngineTest : IDisposable
         if (File.Exists(PrefsFile)) File.Delete(PrefsFile);
     }
 
+    // Loads a scene as the host builds it: a Main Camera and the scene's setup component.
+    protected static void LoadScene<TSetup>(string scene) where TSetup : Component
+    {
+        RegisterScene<TSetup>(scene);
+        StandIn.LoadScene(scene);
+    }
+
+    protected static void RegisterScene<TSetup>(string scene) where TSetup : Component
+    {
+        StandIn.RegisterScene(scene, () =>
+        {
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>().orthographicSize = 5f;
+            cam.transform.position = new Vector3(0, 0, -10);
+            Make<TSetup>();
+        });
+    }
+
     protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
 
     protected static void Frames(int n) => StandIn.RunFrames(n);
+
+    // Press and release the left button at a screen point.
+    protected static void Click(float x, float y)
+    {
+        StandIn.MoveMouse(x, y);
+        StandIn.MouseButton(true);
+        Frames(1);
+        StandIn.MouseButton(false);
+        Frames(1);
+    }
 
     protected static void Tap(string key)
     {
