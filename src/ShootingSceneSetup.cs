@@ -48,6 +48,8 @@ public class ShootingSceneSetup : MonoBehaviour
         Make<ParallaxBackground>();
         Make<GameAreaFrame>();
         Make<CameraShake>();
+        // The collider view (F5) belongs on the main camera, as its summary says.
+        if (Camera.main != null) Camera.main.gameObject.AddComponent<ColliderVisualizer>();
         GameUIManager ui = Make<GameUIManager>();
         BuildStatusTexts(ui);
 
