@@ -724,7 +724,7 @@ public class BuyBGMTestLayout : MonoBehaviour {
     }
 
     IEnumerator StopAfterDelay(float seconds) {
-        yield return new WaitForSeconds(seconds);
+        yield return new WaitForSecondsRealtime(seconds);
         if (audioSource != null && audioSource.isPlaying) audioSource.Stop();
         // Clearing the handle is what lets Update treat the preview as finished.
         previewLimitCoroutine = null;

@@ -13,6 +13,8 @@ public class GameOverScreen : MonoBehaviour
     {
         if (IsGameOver) return;
         IsGameOver = true;
+        // Sets the "killed by" flag (DeathBy_...) that the KilledBy rewards check.
+        if (RewardManager.Instance != null) RewardManager.Instance.RecordKilledBy(PlayerController.LastKilledBy);
         new GameObject("GameOverScreen").AddComponent<GameOverScreen>();
         Debug.Log("[GameOverScreen] Game over");
     }

@@ -596,10 +596,11 @@ public class UpgradeTestLayout : MonoBehaviour
         RectTransform galRT2 = galPanel.GetComponent<RectTransform>();
         EventTrigger galTrigger = galPanel.AddComponent<EventTrigger>();
         AddHoverTrigger(galTrigger, galRT2, () => {
-            // The callback is reassigned on every click. timeScale is restored before leaving the
-            // scene, because the shop had set it to 0.
+            // The callback is reassigned on every click. timeScale and the pause flag are restored
+            // before leaving the scene, because the shop had set them (CloseShop never runs).
             MagazineShelfUI.OnBuyMagazineClicked = () => {
                 Time.timeScale = 1f;
+                OptionTestLayout.IsPaused = false;
                 MagazineLoader.LoadWithAnimation("GalleryScene");
             };
             MagazineShelfUI.ShowShelf();
