@@ -7,31 +7,6 @@ using Xunit;
 /// <summary>The battle's flow (J1 stage run, J5 special enemies, J6 bosses, J7 items) in the scene ShootingSceneSetup builds.</summary>
 public class BattleFlowTests : EngineTest
 {
-    // A returning player who skips the opening: Space advances the intro dialogue until input opens.
-    private static PlayerController OpenBattle()
-    {
-        PlayerPrefs.SetInt("FORCE_RESET_V1", 1);
-        PlayerPrefs.SetInt("SkipOpening", 1);
-        LoadScene<ShootingSceneSetup>("ShootingScene");
-        Frames(1);
-        TapUntil(() => !StageManager.IsInputBlocked);
-        return PlayerController.Instance;
-    }
-
-    // Taps Space (it advances dialogues and stories) until the condition holds.
-    private static void TapUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 300 && !done(); i++)
-        {
-            Tap("Space");
-            Frames(3);
-        }
-        Assert.True(done());
-    }
-
-    private static bool Shows(string text) =>
-        UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
-
     [Fact]
     public void J1_WavesFromTheStageDataLeadToTheBossWhoseDefeatClearsTheStageThenInfinity()
     {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The engine stand-in is one static world: tests run one at a time.
@@ -39,6 +41,31 @@ public abstract class EngineTest : IDisposable
             Make<TSetup>();
         });
     }
+
+    // A returning player who skips the opening: Space advances the intro dialogue until input opens.
+    protected static PlayerController OpenBattle()
+    {
+        PlayerPrefs.SetInt("FORCE_RESET_V1", 1);
+        PlayerPrefs.SetInt("SkipOpening", 1);
+        LoadScene<ShootingSceneSetup>("ShootingScene");
+        Frames(1);
+        TapUntil(() => !StageManager.IsInputBlocked);
+        return PlayerController.Instance;
+    }
+
+    // Taps Space (it advances dialogues and stories) until the condition holds.
+    protected static void TapUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            Tap("Space");
+            Frames(3);
+        }
+        Assert.True(done());
+    }
+
+    protected static bool Shows(string text) =>
+        UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
 
     protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
 

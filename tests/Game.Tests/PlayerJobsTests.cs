@@ -6,25 +6,6 @@ using Xunit;
 /// <summary>The player's jobs (J2-J4, J8, J9, J17) in the battle scene as ShootingSceneSetup builds it.</summary>
 public class PlayerJobsTests : EngineTest
 {
-    // A returning player who skips the opening: Space advances the intro dialogue until input opens.
-    private static PlayerController OpenBattle()
-    {
-        PlayerPrefs.SetInt("FORCE_RESET_V1", 1);
-        PlayerPrefs.SetInt("SkipOpening", 1);
-        LoadScene<ShootingSceneSetup>("ShootingScene");
-        Frames(1);
-        for (int i = 0; i < 100 && StageManager.IsInputBlocked; i++)
-        {
-            Tap("Space");
-            Frames(2);
-        }
-        Assert.False(StageManager.IsInputBlocked);
-        return PlayerController.Instance;
-    }
-
-    private static bool Shows(string text) =>
-        Object.FindObjectsOfType<Text>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
-
     private static void Hold(int frames, params string[] keys)
     {
         foreach (string k in keys) StandIn.KeyDown(k);

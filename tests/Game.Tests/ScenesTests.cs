@@ -6,8 +6,6 @@ using Xunit;
 
 public class MapAndGalleryTests : EngineTest
 {
-    private static bool Shows(string text) => Object.FindObjectsOfType<Text>().Any(t => t.text == text);
-
     [Fact]
     public void ClickingTheStage2PlanetStartsTheBattleAtStage2()
     {

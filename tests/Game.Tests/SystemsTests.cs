@@ -1,27 +1,14 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Test mode off and a test's own Resources folder removed after each test.</summary>
+/// <summary>Test mode off after each test.</summary>
 public abstract class SystemsTest : EngineTest, IDisposable
 {
-    private string resources;
-
-    // A Resources folder holding only the art placeholder list given.
-    protected void UseResources(string placeholders)
-    {
-        resources = Path.Combine(Path.GetTempPath(), $"res-{Guid.NewGuid():N}");
-        Directory.CreateDirectory(resources);
-        File.WriteAllText(Path.Combine(resources, "placeholders.txt"), placeholders);
-        StandIn.Reset(resourcesFolder: resources, prefsFile: PrefsFile, seed: 1);
-    }
-
     public new void Dispose()
     {
         TestModeManager.IsTestMode = false;
         base.Dispose();
-        if (resources != null) Directory.Delete(resources, true);
     }
 }
 
@@ -118,7 +105,6 @@ public class SoundTests : SystemsTest
     [Fact]
     public void AnUnownedPreviewStopsAtItsCutOffEvenWithTimeStoppedAndAnOwnedOneGoesOn()
     {
-        UseResources($"audio | {Bought} | 30\naudio | {NotBought} | 30\n");
         BGMManager bgm = Make<BGMManager>();
         Time.timeScale = 0f;
         bgm.PreviewBGM(NotBought, false);
