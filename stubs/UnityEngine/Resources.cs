@@ -82,8 +82,6 @@ namespace UnityEngine
                     string rel = Path.GetRelativePath(Root, f).Replace('\\', '/');
                     if (Load(rel.Substring(0, rel.Length - 5), typeof(T)) is T t) found.Add(t);
                 }
-            if (typeof(T) == typeof(Sprite) && found.Count > 1)
-                found.RemoveAll(o => o is Sprite s && s.name == Path.GetFileName(path) && ArtSheet(path).Length > 1);
             return found.Distinct().ToArray();
         }
 
