@@ -136,8 +136,7 @@ public class BGMManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The stage tracks plus every track saved as bought ("BGMOwned_" + path = 1), in the CD
-    /// player's order.
+    /// Every track saved as bought ("BGMOwned_" + path = 1), in the CD player's order.
     /// </summary>
     public string[] GetOwnedBattleTracks()
     {
@@ -145,7 +144,7 @@ public class BGMManager : MonoBehaviour
         foreach (string name in TrackNames)
         {
             string path = TrackFolder + name;
-            if (System.Array.IndexOf(StageTracks, path) >= 0 || PlayerPrefs.GetInt(OwnedKeyPrefix + path, 0) == 1)
+            if (PlayerPrefs.GetInt(OwnedKeyPrefix + path, 0) == 1)
                 owned.Add(path);
         }
         return owned.ToArray();

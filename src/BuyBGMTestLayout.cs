@@ -619,6 +619,14 @@ public class BuyBGMTestLayout : MonoBehaviour {
     }
 
     void OnBuyClicked() {
+        if (selectedTrackIndex < 0 || selectedTrackIndex >= tracks.Length) return;
+        if (tracks[selectedTrackIndex].owned || RewardManager.Instance == null) return;
+        if (!RewardManager.Instance.SpendCoins(tracks[selectedTrackIndex].price)) return;
+        PlayerPrefs.SetInt("BGMOwned_" + tracks[selectedTrackIndex].resourcePath, 1);
+        PlayerPrefs.Save();
+        SyncOwnedFromPrefs();
+        RefreshRows();
+        UpdateBuyButtonState(true);
     }
 
     void UpdateBuyButtonState(bool owned) {

@@ -359,7 +359,7 @@ public class MagazineGalleryUI : MonoBehaviour
                 cellButtons[i].interactable = true;
                 cellImages[i].sprite = item.thumbnail;
                 cellImages[i].color = Color.black;  // 구조물 색상
-                cellLockTexts[i].gameObject.SetActive(true);
+                cellLockTexts[i].gameObject.SetActive(!item.unlocked);
                 cellPriceTexts[i].gameObject.SetActive(false);
             }
             else
@@ -627,6 +627,15 @@ public class MagazineGalleryUI : MonoBehaviour
 
     void OnBuyClicked()
     {
+        if (purchaseTargetIdx < 0 || purchaseTargetIdx >= items.Count || RewardManager.Instance == null) return;
+        var item = items[purchaseTargetIdx];
+        if (!RewardManager.Instance.SpendCoins(item.price)) return;
+        item.unlocked = true;
+        PlayerPrefs.SetInt(UNLOCK_PREFIX + item.name, 1);
+        PlayerPrefs.Save();
+        ClosePurchasePopup();
+        RefreshGrid();
+        RefreshGoldDisplay();
     }
 
     void RefreshGoldDisplay()

@@ -81,6 +81,14 @@ public abstract class EngineTest : IDisposable
         Frames(1);
     }
 
+    // A click in the middle of the element; on an overlay canvas its world corners are screen pixels.
+    protected static void Click(Component ui)
+    {
+        var c = new Vector3[4];
+        ((RectTransform)ui.transform).GetWorldCorners(c);
+        Click((c[0].x + c[2].x) / 2f, (c[0].y + c[2].y) / 2f);
+    }
+
     protected static void Tap(string key)
     {
         StandIn.KeyDown(key);

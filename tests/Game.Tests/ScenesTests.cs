@@ -24,15 +24,28 @@ public class MapAndGalleryTests : EngineTest
     }
 
     [Fact]
-    public void ALockedCellShowsThePurchasePopupAndEscReturnsToTheMap()
+    public void ALockedCellIsBoughtFromItsPopupThenOpensFullscreenAndEscReturnsToTheMap()
     {
+        PlayerPrefs.SetInt("FORCE_RESET_V1", 1);
+        PlayerPrefs.SetInt("TotalCoins", 5000);
+        Make<RewardManager>();                  // the battle's RewardManager follows into the gallery
         RegisterScene<StageSelectionSetup>("MainMenuScene");
         LoadScene<MagazineGalleryUI>("GalleryScene");
         Frames(2);
+        int Locked() => Object.FindObjectsOfType<Text>().Count(t => t.text == "LOCKED" && t.gameObject.activeInHierarchy);
+        Assert.Equal(9, Locked());
         Click(635, 790);
-        Assert.True(Shows("Your gold: 0G"));
+        Assert.True(Shows("Your gold: 5,000G") && Shows("2,000G"));
         Tap("Escape");
-        Assert.False(Shows("Your gold: 0G"));
+        Assert.False(Shows("Your gold: 5,000G"));
+        Click(635, 790);
+        Click(Object.FindObjectsOfType<Text>().First(t => t.text == "BUY"));
+        Assert.Equal(3000, RewardManager.Instance.GetCoins());
+        Assert.True(Shows("3,000G") && !Shows("BUY"));
+        Assert.Equal(8, Locked());
+        Click(635, 790);
+        Assert.True(GameObject.Find("FullscreenPanel").activeInHierarchy);
+        Tap("Escape");
         Tap("Escape");
         Assert.Equal("MainMenuScene", SceneManager.GetActiveScene().name);
     }

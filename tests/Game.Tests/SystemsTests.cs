@@ -88,21 +88,6 @@ public class SoundTests : SystemsTest
     private const string Bought = "Sounds/BGM2/グロの気持ち", NotBought = "Sounds/BGM2/宇宙は今日も平和";
 
     [Fact]
-    public void OwnedTracksAreTheStageTracksAndTheSavedPurchases()
-    {
-        PlayerPrefs.SetInt("BGMOwned_" + Bought, 1);
-        BGMManager bgm = Make<BGMManager>();
-        string[] owned = bgm.GetOwnedBattleTracks();
-        for (int stage = 1; stage <= 4; stage++)
-        {
-            bgm.PlayStageBGM(stage);
-            Assert.Contains(bgm.BattleBGMPath, owned);
-        }
-        Assert.Contains(Bought, owned);
-        Assert.DoesNotContain(NotBought, owned);
-    }
-
-    [Fact]
     public void AnUnownedPreviewStopsAtItsCutOffEvenWithTimeStoppedAndAnOwnedOneGoesOn()
     {
         BGMManager bgm = Make<BGMManager>();

@@ -37,14 +37,6 @@ public class UiJobsTests : EngineTest, IDisposable
     private static Text Shown(string text) =>
         UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.text == text);
 
-    // A click in the middle of the element; on an overlay canvas its world corners are screen pixels.
-    private static void Click(Component ui)
-    {
-        var c = new Vector3[4];
-        ((RectTransform)ui.transform).GetWorldCorners(c);
-        Click((c[0].x + c[2].x) / 2f, (c[0].y + c[2].y) / 2f);
-    }
-
     // Advances a cut-in with Space or clicks, far faster than its lines would pass on their own;
     // time runs again once it is gone (the defeat cut-in lingers a second after its last line).
     private static void Advance(Action input)
@@ -135,6 +127,8 @@ public class UiJobsTests : EngineTest, IDisposable
     [Fact]
     public void J13_StageMusicPlaysKeysAndCdButtonsChangeOrPauseItAndTheCdShowsTheVolume()
     {
+        PlayerPrefs.SetInt("BGMOwned_" + StageTrack, 1);      // keys and buttons go through the bought tracks
+        PlayerPrefs.SetInt("BGMOwned_Sounds/BGM2/宇宙天気晴れ！", 1);
         LoadBattle();
         BGMManager bgm = BGMManager.Instance;
         Assert.Equal(StageTrack, bgm.BattleBGMPath);
@@ -159,8 +153,9 @@ public class UiJobsTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void J14_BgmShopScrollsShowsARowPlaysItsPreviewAndEscBringsBackTheShopMusic()
+    public void J14_BgmShopScrollsShowsARowPlaysItsPreviewBuysItAndEscBringsBackTheShopMusic()
     {
+        PlayerPrefs.SetInt("TotalCoins", 2000);
         LoadBattle();
         OpenShop();
         Click(Named("RightPanel_BGM"));
@@ -169,10 +164,17 @@ public class UiJobsTests : EngineTest, IDisposable
         StandIn.Scroll(-1);
         Frames(1);
         Assert.NotNull(Shown("アップグレードセンター"));
-        Click(Named("Row_1"));                                  // イントロな登場, not owned
+        Click(Named("Row_1"));                                  // イントロな登場, not owned, 3000G
         Assert.NotNull(Shown("0:00 / 0:15"));
         Click(Named("PreviewButton"));
         Assert.True(BuyBGMTestLayout.Instance.GetComponent<AudioSource>().isPlaying);
+        Click(Named("buyButton"));                              // 2000 coins: nothing changes
+        Assert.Equal(2000, RewardManager.Instance.GetCoins());
+        RewardManager.Instance.AddCoins(1000);
+        Click(Named("buyButton"));
+        Assert.Equal(0, RewardManager.Instance.GetCoins());
+        Assert.Equal(new[] { "Sounds/BGM2/イントロな登場" }, BGMManager.Instance.GetOwnedBattleTracks());
+        Assert.False(Named("buyButton").GetComponent<Button>().interactable);
         Tap("Escape");
         Assert.False(BuyBGMTestLayout.Instance.IsOpen);
         Assert.True(UpgradeShopUI.Instance.IsOpen());
