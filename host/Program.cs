@@ -59,6 +59,7 @@ internal static class Program
                 foreach (string[] e in list) listNow |= Apply(e, frame, releases);
             StandIn.RunFrames(1);
             if (listNow) PrintScreen(frame);
+            if (StandIn.HasQuit) { frames = frame; break; }
         }
         if (screen) PrintScreen(frames);
         Console.WriteLine($"[Host] Done after {frames} frames");

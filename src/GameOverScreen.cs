@@ -1,8 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// The screen shown after the player's ship is destroyed: "GAME OVER" and the final score.
+/// It closes the run and stops time; Space, Enter or a click returns to the map.
 /// </summary>
 public class GameOverScreen : MonoBehaviour
 {
@@ -15,6 +18,9 @@ public class GameOverScreen : MonoBehaviour
         IsGameOver = true;
         // Sets the "killed by" flag (DeathBy_...) that the KilledBy rewards check.
         if (RewardManager.Instance != null) RewardManager.Instance.RecordKilledBy(PlayerController.LastKilledBy);
+        // Closes the run as the pause menu's To Title does, then stops waves, bullets and scoring.
+        if (RewardManager.Instance != null) RewardManager.Instance.EndRun();
+        Time.timeScale = 0f;
         new GameObject("GameOverScreen").AddComponent<GameOverScreen>();
         Debug.Log("[GameOverScreen] Game over");
     }
@@ -44,6 +50,19 @@ public class GameOverScreen : MonoBehaviour
         CreateText(canvasObj.transform, "GAME OVER", new Vector2(0, 80), 96, UITheme.HealthBarCritical);
         if (GameUIManager.Instance != null)
             CreateText(canvasObj.transform, "SCORE: " + GameUIManager.Instance.GetScore(), new Vector2(0, -30), 44, UITheme.TextColor);
+        CreateText(canvasObj.transform, "PRESS SPACE TO RETURN TO THE MAP", new Vector2(0, -130), 32, UITheme.TextColor);
+    }
+
+    private void Update()
+    {
+        var kb = Keyboard.current;
+        var mouse = Mouse.current;
+        if ((kb != null && (kb.spaceKey.wasPressedThisFrame || kb.enterKey.wasPressedThisFrame))
+            || (mouse != null && mouse.leftButton.wasPressedThisFrame))
+        {
+            Time.timeScale = 1f;
+            SceneManager.LoadScene("MainMenuScene");
+        }
     }
 
     private void CreateText(Transform parent, string text, Vector2 position, int fontSize, Color color)

@@ -57,6 +57,7 @@ public class StageSelectionSetup : MonoBehaviour
     {
         Cursor.visible = false;
         OnPlanetClicked += StartSelectedStage;
+        OnBackPressed += Application.Quit;
 
         // Pre-warm shaders by loading them from Resources first
         PreWarmShader("Shaders/GlobeShader");
@@ -397,10 +398,15 @@ public class StageSelectionSetup : MonoBehaviour
         OnBackPressed = null;
     }
 
-    // A stage planet ("Stage1".."Stage4") starts the battle scene at that stage.
+    // A stage planet ("Stage1".."Stage4") starts the battle scene at that stage; any other planet
+    // reloads the map, since the zoom has hidden the planets and BACK.
     static void StartSelectedStage(string planetName)
     {
-        if (!planetName.StartsWith("Stage") || !int.TryParse(planetName.Substring(5), out int stage)) return;
+        if (!planetName.StartsWith("Stage") || !int.TryParse(planetName.Substring(5), out int stage))
+        {
+            SceneManager.LoadScene("MainMenuScene");
+            return;
+        }
         StageManager.SelectedStage = stage;
         SceneManager.LoadScene("ShootingScene");
     }

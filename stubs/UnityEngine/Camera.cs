@@ -19,6 +19,13 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => Console.WriteLine("[Application] OpenURL " + url);
+        // Logs and asks the host to end its frame loop.
+        internal static bool quitRequested;
+        public static void Quit()
+        {
+            Console.WriteLine("[Application] Quit");
+            quitRequested = true;
+        }
     }
 
     // Always treated as orthographic, looking down +z with no rotation, at transform.position.

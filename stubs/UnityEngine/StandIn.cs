@@ -19,7 +19,11 @@ namespace UnityEngine
             Resources.Reset(resourcesFolder);
             PlayerPrefs.Open(prefsFile);
             Random.Seed(seed);
+            Application.quitRequested = false;
         }
+
+        // True once the game has called Application.Quit.
+        public static bool HasQuit => Application.quitRequested;
 
         public static void RegisterScene(string name, Action builder) => SceneManager.Builders[name] = builder;
         public static string[] RegisteredScenes => SceneManager.Builders.Keys.ToArray();

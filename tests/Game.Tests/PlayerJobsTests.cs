@@ -48,8 +48,9 @@ public class PlayerJobsTests : EngineTest
     }
 
     [Fact]
-    public void J4_BulletsAndBodiesCostLivesWithInvincibilityThenGameOverIgnoresEsc()
+    public void J4_BulletsAndBodiesCostLivesWithInvincibilityThenGameOverSavesStopsAndSpaceGoesToTheMap()
     {
+        RegisterScene<StageSelectionSetup>("MainMenuScene");
         PlayerController player = OpenBattle();
         void Bullet()
         {
@@ -70,14 +71,20 @@ public class PlayerJobsTests : EngineTest
         Frames(2);
         Assert.True(Shows("Lives: 1"));
         WaitOutInvincibility();
+        PlayerPrefs.SetInt("TotalKills", -1);                   // only a save at game over rewrites it
         Bullet();
         Assert.True(Shows("Lives: 0"));
         Assert.Contains(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name == "PlayerExplosion");
         Frames(90);
         Assert.False(player.gameObject.activeSelf);
         Assert.True(GameOverScreen.IsGameOver && Shows("GAME OVER"));
+        Assert.Equal(RewardManager.Instance.GetTotalKills(), PlayerPrefs.GetInt("TotalKills"));
+        Assert.Equal(0f, Time.timeScale);
         Tap("Escape");
         Assert.False(PauseMenu.IsPaused);
+        Tap("Space");
+        Assert.Equal("MainMenuScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

@@ -7,10 +7,16 @@ using Xunit;
 public class MapAndGalleryTests : EngineTest
 {
     [Fact]
-    public void ClickingTheStage2PlanetStartsTheBattleAtStage2()
+    public void J18_EscQuitsAPlanetThatIsNoStageReloadsTheMapAndTheStage2PlanetStartsStage2()
     {
         RegisterScene<ShootingSceneSetup>("ShootingScene");
         LoadScene<StageSelectionSetup>("MainMenuScene");
+        Frames(2);
+        Tap("Escape");
+        Assert.True(StandIn.HasQuit);
+        Click(1600, 250);                       // MotherPlanet: the zoom, then the map again
+        Frames(240);
+        Assert.Equal("MainMenuScene", SceneManager.GetActiveScene().name);
         Frames(2);
         // Stage2 sits at world (-1.2, 2.3): screen (830, 788) for the host's camera.
         StandIn.MoveMouse(830, 788);

@@ -143,15 +143,4 @@ public class PauseMenuTests : SystemsTest
         Assert.Equal(0.6f, BGMManager.Instance.GetBGMVolume(), 3);
         Assert.Equal(0.6f, UISound.EffectsVolume, 3);
     }
-
-    [Fact]
-    public void EscDoesNotPauseOnceTheGameOverScreenIsUp()
-    {
-        LoadBattleScene();
-        GameOverScreen.Show();
-        Frames(1);
-        Tap("Escape");
-        Assert.False(PauseMenu.IsPaused);
-        Assert.Equal(1f, Time.timeScale);
-    }
 }
