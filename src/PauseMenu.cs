@@ -179,7 +179,8 @@ public partial class PauseMenu : MonoBehaviour
                 }
 
                 // Check if dialogue or story viewer is open - don't allow pause
-                if (StageStoryViewer.Instance != null && (StageStoryViewer.Instance.IsActive || StageStoryViewer.Instance.IsBlackScreenVisible))
+                if ((StageStoryViewer.Instance != null && (StageStoryViewer.Instance.IsActive || StageStoryViewer.Instance.IsBlackScreenVisible))
+                    || (DialogueSystem.Instance != null && DialogueSystem.Instance.IsShowingDialogue()))
                 {
                     return;
                 }

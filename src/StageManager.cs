@@ -1155,6 +1155,8 @@ public class StageManager : MonoBehaviour
         infinityBossCount = 0;
         infinityCycleIndex = 0;
         infinityCycleCount = 0;
+        // The stage boss is gone; the HUD shows "Wave N" again instead of "BOSS".
+        bossSpawned = false;
 
         // Allow enemy spawning during boss
         if (EnemyManager.Instance != null)
@@ -1437,9 +1439,7 @@ public class StageManager : MonoBehaviour
         if (GameUIManager.Instance != null)
             GameUIManager.Instance.AddScore(bonus);
 
-        // Reward: boss kill
-        if (RewardManager.Instance != null)
-            RewardManager.Instance.OnBossKilled();
+        // The boss kill reward is given by the boss's own Die.
 
         // Clear portrait to default
         if (DialogueSystem.Instance != null)

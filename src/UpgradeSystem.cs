@@ -529,8 +529,6 @@ public class UpgradeSystem : MonoBehaviour
 
         float value = GetUpgradeValue(type);
 
-        if (value == 0) return;
-
 
 
         switch (type)
@@ -539,8 +537,9 @@ public class UpgradeSystem : MonoBehaviour
 
             case UpgradeType.FireRate:
 
+                // Level 0 has no multiplier yet: 1 keeps the base interval.
                 if (PlayerFireSystem.Instance != null)
-                    PlayerFireSystem.Instance.ApplyFireRateUpgrade(value);
+                    PlayerFireSystem.Instance.ApplyFireRateUpgrade(value == 0 ? 1f : value);
                 break;
 
             case UpgradeType.Damage:

@@ -178,7 +178,7 @@ public class WaterAttack : MonoBehaviour
             PlayerController p = other.GetComponent<PlayerController>();
             // Contact fires once on entry; a player already inside when the collider turns on
             // registers on that enable.
-            if (p != null && !p.IsInvincible()) p.TakeDamage("Scorpion");
+            if (p != null && !p.IsInvincible()) p.TakeDamage("Whale Boss");
         }
     }
 }

@@ -11,7 +11,8 @@ public class BattleFlowTests : EngineTest
     public void J1_WavesFromTheStageDataLeadToTheBossWhoseDefeatClearsTheStageThenInfinity()
     {
         PlayerPrefs.SetInt("SkipStory_Stage1", 1);
-        OpenBattle();
+        // The ship is out of reach of the fast-forwarded waves: game over would stop time.
+        OpenBattle().GetComponent<BoxCollider2D>().enabled = false;
         Frames(60);
         Assert.Equal(1, StageManager.Instance.GetCurrentWave());
         Assert.Equal(6, EnemyManager.Instance.GetActiveEnemies().Count);
@@ -30,6 +31,16 @@ public class BattleFlowTests : EngineTest
         Assert.Equal(1, PlayerPrefs.GetInt("StageBossBeaten_1"));
         Assert.Equal(score + 10000, GameUIManager.Instance.GetScore());
         TapUntil(() => StageManager.Instance.IsInfinityMode());
+        Assert.Equal(1, RewardManager.Instance.GetTotalBossKills());
+        Time.timeScale = 20f;
+        for (int i = 0; i < 100 && StageManager.Instance.GetInfinityWaveCount() == 0; i++) Frames(10);
+        Assert.True(Shows($"Wave {StageManager.Instance.GetInfinityWaveCount()}"));
+        for (int i = 0; i < 2000 && EnemyManager.Instance.GetActiveBoss() == null; i++) Frames(10);
+        TapUntil(() => EnemyManager.Instance.GetActiveBoss().IsHittable());
+        EnemyManager.Instance.GetActiveBoss().TakeHit(100000);
+        TapUntil(() => EnemyManager.Instance.GetActiveBoss() == null);
+        Frames(120);
+        Assert.Equal(2, RewardManager.Instance.GetTotalBossKills());  // one reward per boss
     }
 
     [Fact]

@@ -24,9 +24,10 @@ public class PlayerJobsTests : EngineTest
         Assert.InRange(corner.x, b.LeftBound, b.LeftBound + 0.3f);
         Assert.InRange(corner.y, b.TopBound - 0.3f, b.TopBound);
         Hold(60, "RightArrow", "S");
+        // One second diagonally at Move Speed level 0: 0.7 of 3.5 per second, over the square root of 2.
         Vector3 moved = PlayerController.Instance.transform.position - corner;
-        Assert.InRange(moved.x, 2.3f, 2.6f);
-        Assert.InRange(moved.y, -2.6f, -2.3f);
+        Assert.InRange(moved.x, 1.6f, 1.85f);
+        Assert.InRange(moved.y, -1.85f, -1.6f);
     }
 
     [Fact]

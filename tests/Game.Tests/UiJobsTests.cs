@@ -56,7 +56,7 @@ public class UiJobsTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void J10_StorySkipToggleCutInsAdvanceWithTimeStoppedAndCompanionLinesDoNot()
+    public void J10_StorySkipToggleCutInsAdvanceWithTimeStoppedIgnoreEscAndCompanionLinesDoNot()
     {
         LoadBattle(skipStory: false);
         Frames(4);
@@ -66,6 +66,8 @@ public class UiJobsTests : EngineTest, IDisposable
         Assert.Equal(1, PlayerPrefs.GetInt("SkipStory_Stage1"));
         for (int i = 0; i < 120 && !(DialogueSystem.Instance != null && DialogueSystem.Instance.IsShowingDialogue()); i++) Frames(1);
         Assert.False(StageStoryViewer.Instance.IsActive);
+        Tap("Escape");                                          // no pause during a cut-in
+        Assert.False(PauseMenu.IsPaused);
         Advance(() => Tap("Space"));                          // stage intro
         DialogueSystem.Instance.PlayBossEntrance("Stage 1");
         Frames(1);
@@ -106,22 +108,27 @@ public class UiJobsTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void J12_APriceClickBuysWithCoinsAnotherIsRefusedAndResetRefunds()
+    public void J12_APriceClickBuysWithCoinsAnotherIsRefusedAndResetRestoresLevel0()
     {
-        PlayerPrefs.SetInt("TotalCoins", 600);
+        PlayerPrefs.SetInt("TotalCoins", 10600);
         LoadBattle();
-        float rate = PlayerFireSystem.Instance.fireRate;
+        float rate = PlayerFireSystem.Instance.fireRate, speed = PlayerController.Instance.moveSpeed;
+        Assert.Equal(3.5f * 0.7f, speed, 3);                   // level 0
         OpenShop();
         Click(Named("Btn_0"));                                  // Fire Rate, 500 G
         Assert.Equal(1, PlayerPrefs.GetInt("Upgrade_FireRate"));
-        Assert.Equal(100, RewardManager.Instance.GetCoins());
         Assert.True(PlayerFireSystem.Instance.fireRate < rate);
+        Click(Named("Btn_2"));                                  // Move Speed, 10,000 G
+        Assert.Equal(100, RewardManager.Instance.GetCoins());
+        Assert.True(PlayerController.Instance.moveSpeed > speed);
         Click(Named("Btn_1"));                                  // Damage, 500 G: not enough coins
         Assert.Equal(0, PlayerPrefs.GetInt("Upgrade_Damage"));
         Assert.Equal(100, RewardManager.Instance.GetCoins());
         Click(Shown("RESET SKILLS"));
-        Assert.Equal(600, RewardManager.Instance.GetCoins());
+        Assert.Equal(10600, RewardManager.Instance.GetCoins());
         Assert.Equal(0, UpgradeSystem.Instance.GetUpgradeLevel(UpgradeSystem.UpgradeType.FireRate));
+        Assert.Equal(rate, PlayerFireSystem.Instance.fireRate);
+        Assert.Equal(speed, PlayerController.Instance.moveSpeed);
     }
 
     [Fact]
