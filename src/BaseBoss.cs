@@ -13,7 +13,6 @@ public abstract class BaseBoss : MonoBehaviour
     private const int ExplosionCount = 6;
     private const float ExplosionInterval = 0.15f;
     private const float ExplosionLife = 0.5f;
-    private static Sprite fallbackExplosionSprite;
 
     public abstract void TakeHit(int damage = 1);
     public abstract void ConfigureForStage(int hp, float rate, float hSpeed, float hRange, float scale, float eSpeed, float patInterval);
@@ -31,9 +30,9 @@ public abstract class BaseBoss : MonoBehaviour
     protected IEnumerator PlayPreDeathExplosions()
     {
         Sprite[] frames = Resources.LoadAll<Sprite>("ElectricExplosion");
-        if (frames == null || frames.Length == 0) frames = new Sprite[] { GetFallbackExplosionSprite() };
+        if (frames.Length == 0) yield break;
         // Numbered frames sort by length first, so "_2" comes before "_10".
-        else System.Array.Sort(frames, (a, b) => a.name.Length != b.name.Length ? a.name.Length.CompareTo(b.name.Length) : string.CompareOrdinal(a.name, b.name));
+        System.Array.Sort(frames, (a, b) => a.name.Length != b.name.Length ? a.name.Length.CompareTo(b.name.Length) : string.CompareOrdinal(a.name, b.name));
 
         SpriteRenderer own = GetComponent<SpriteRenderer>();
         float spread = own != null ? Mathf.Max(0.5f, Mathf.Min(own.bounds.extents.x, own.bounds.extents.y)) : 1f;
@@ -58,35 +57,14 @@ public abstract class BaseBoss : MonoBehaviour
             sr.sortingLayerName = own.sortingLayerName;
             sr.sortingOrder = own.sortingOrder + 1;
         }
-        // The plain fallback disc is tinted orange; real frames keep their colours.
-        Color tint = frames.Length == 1 && frames[0] == fallbackExplosionSprite ? new Color(1f, 0.6f, 0.2f) : Color.white;
-
         for (float t = 0f; t < ExplosionLife; t += Time.deltaTime)
         {
             float k = t / ExplosionLife;
             sr.sprite = frames[Mathf.Min(frames.Length - 1, (int)(k * frames.Length))];
             obj.transform.localScale = Vector3.one * Mathf.Lerp(0.6f, 1.6f, k);
-            sr.color = new Color(tint.r, tint.g, tint.b, 1f - k);
+            sr.color = new Color(1f, 1f, 1f, 1f - k);
             yield return null;
         }
         Destroy(obj);
-    }
-
-    private static Sprite GetFallbackExplosionSprite()
-    {
-        if (fallbackExplosionSprite != null) return fallbackExplosionSprite;
-        // A 16 px white disc at 16 px per unit: one world unit across.
-        Texture2D tex = new Texture2D(16, 16);
-        for (int x = 0; x < 16; x++)
-        {
-            for (int y = 0; y < 16; y++)
-            {
-                float dx = x - 7.5f, dy = y - 7.5f;
-                tex.SetPixel(x, y, dx * dx + dy * dy <= 64f ? Color.white : Color.clear);
-            }
-        }
-        tex.Apply();
-        fallbackExplosionSprite = Sprite.Create(tex, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f), 16f);
-        return fallbackExplosionSprite;
     }
 }

@@ -99,7 +99,7 @@ public class BombSystem : MonoBehaviour
         Time.timeScale = previousTimeScale;
         IsCutInPlaying = false;
 
-        BaseBoss boss = FindObjectOfType<BaseBoss>();
+        BaseBoss boss = EnemyManager.Instance?.GetActiveBoss();
         if (boss != null && boss.IsHittable())
         {
             boss.TakeHit(bombDamage);

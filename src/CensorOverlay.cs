@@ -31,13 +31,11 @@ public class CensorOverlay : MonoBehaviour
         rt.offsetMin = Vector2.zero;
         rt.offsetMax = Vector2.zero;
 
-        GameSettings.OnNSFWModeChanged += Refresh;
         Refresh();
     }
 
     void OnDestroy()
     {
-        GameSettings.OnNSFWModeChanged -= Refresh;
         if (mosaicTex != null) Destroy(mosaicTex);
     }
 
@@ -94,25 +92,12 @@ public class CensorOverlay : MonoBehaviour
         int w = Mathf.Max(1, Mathf.CeilToInt(r.width / cellSize));
         int h = Mathf.Max(1, Mathf.CeilToInt(r.height / cellSize));
         Color[] cells = new Color[w * h];
-        Color[] src = null;
-        try
-        {
-            src = art.texture.GetPixels();
-        }
-        catch (System.Exception)
-        {
-            // Textures not marked readable cannot be sampled; the cover is then a flat block.
-        }
+        Color[] src = art.texture.GetPixels();
         int texW = art.texture.width;
         for (int y = 0; y < h; y++)
         {
             for (int x = 0; x < w; x++)
             {
-                if (src == null)
-                {
-                    cells[y * w + x] = new Color(0.15f, 0.15f, 0.18f, 1f);
-                    continue;
-                }
                 // Each cell takes the colour at its centre.
                 int px = (int)r.x + Mathf.Min((int)r.width - 1, x * cellSize + cellSize / 2);
                 int py = (int)r.y + Mathf.Min((int)r.height - 1, y * cellSize + cellSize / 2);

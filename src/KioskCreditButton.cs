@@ -12,13 +12,9 @@ public class KioskCreditButton : MonoBehaviour
     private const float HoverScale = 1.08f;
     private const float PressScale = 0.94f;
     private static readonly Color IdleColor = new Color(0.85f, 0.85f, 0.85f, 1f);
-    // Shown when the kiosk art is missing, so the area is still visible.
-    private static readonly Color PlaceholderColor = new Color(0.1f, 0.25f, 0.35f, 0.6f);
-    private static readonly Color PlaceholderHover = new Color(0.15f, 0.4f, 0.55f, 0.8f);
 
     private Image kiosk;
     private RectTransform kioskRT;
-    private bool hasArt;
     private bool hovered;
     private Coroutine pulse;
 
@@ -26,22 +22,15 @@ public class KioskCreditButton : MonoBehaviour
     {
         kiosk = kioskSprite;
         kioskRT = kiosk.GetComponent<RectTransform>();
-        Sprite s = Resources.Load<Sprite>(KioskPath);
-        if (s == null)
-        {
-            Texture2D tex = Resources.Load<Texture2D>(KioskPath);
-            if (tex != null) s = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);
-        }
-        hasArt = s != null;
-        kiosk.sprite = s;
-        kiosk.color = hasArt ? IdleColor : PlaceholderColor;
+        kiosk.sprite = Resources.Load<Sprite>(KioskPath);
+        kiosk.color = IdleColor;
     }
 
     public void OnHoverEnter()
     {
         if (kiosk == null) return;
         hovered = true;
-        kiosk.color = hasArt ? Color.white : PlaceholderHover;
+        kiosk.color = Color.white;
         kioskRT.localScale = Vector3.one * HoverScale;
     }
 
@@ -49,7 +38,7 @@ public class KioskCreditButton : MonoBehaviour
     {
         if (kiosk == null) return;
         hovered = false;
-        kiosk.color = hasArt ? IdleColor : PlaceholderColor;
+        kiosk.color = IdleColor;
         kioskRT.localScale = Vector3.one;
     }
 

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class MagazineLoadingScreen : MonoBehaviour
 {
-    public float loadingSeconds = 1.5f;
+    private const float LoadingSeconds = 1.5f;
 
     private Text loadingText;
 
@@ -48,7 +48,7 @@ public class MagazineLoadingScreen : MonoBehaviour
     {
         string target = MagazineLoader.TargetScene;
         Debug.Log($"[MagazineLoadingScreen] Loading {target}");
-        for (float t = 0f; t < loadingSeconds; t += Time.deltaTime)
+        for (float t = 0f; t < LoadingSeconds; t += Time.deltaTime)
         {
             loadingText.text = "NOW LOADING" + new string('.', 1 + (int)(t * 4f) % 3);
             yield return null;

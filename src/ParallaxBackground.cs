@@ -48,7 +48,7 @@ public class ParallaxBackground : MonoBehaviour
         offsets = new float[LayerFactors.Length];
         for (int i = 0; i < LayerFactors.Length; i++)
         {
-            Sprite sprite = LoadLayerSprite(i);
+            Sprite sprite = Resources.Load<Sprite>(LayerPath + i);
             GameObject layer = new GameObject("Layer" + i);
             layer.transform.SetParent(transform, false);
             // Behind everything else in the battle.
@@ -115,34 +115,5 @@ public class ParallaxBackground : MonoBehaviour
         }
         speedMultiplier = target;
         rampRoutine = null;
-    }
-
-    /// <summary>The layer's sprite from Resources, or a generated one: a dark sky, then star fields.</summary>
-    static Sprite LoadLayerSprite(int index)
-    {
-        Sprite sprite = Resources.Load<Sprite>(LayerPath + index);
-        if (sprite != null) return sprite;
-
-        const int w = 256, h = 144;
-        Color[] pixels = new Color[w * h];
-        for (int p = 0; p < pixels.Length; p++)
-        {
-            if (index == 0)
-            {
-                float y = (p / w) / (float)h;
-                pixels[p] = Color.Lerp(new Color(0.01f, 0.02f, 0.08f), new Color(0.04f, 0.06f, 0.18f), y);
-            }
-            else
-            {
-                // Fewer, brighter stars on nearer layers.
-                bool star = UnityEngine.Random.value < (index == 1 ? 0.004f : 0.0015f);
-                pixels[p] = star ? new Color(1f, 1f, 1f, index == 1 ? 0.5f : 0.9f) : Color.clear;
-            }
-        }
-        Texture2D tex = new Texture2D(w, h);
-        tex.filterMode = FilterMode.Point;
-        tex.SetPixels(pixels);
-        tex.Apply();
-        return Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 100f);
     }
 }

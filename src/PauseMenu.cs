@@ -622,8 +622,7 @@ public partial class PauseMenu : MonoBehaviour
     private void OpenSettings()
     {
         inSettings = true;
-        // The flag is set here and read nowhere else in this file; it suggests the key that opened
-        // settings should not also act on the panel in that frame.
+        // The key that opened settings does not also act on the panel in that frame.
         settingsInputBlocked = true;
         // The volumes are read again when settings open, since other code may have changed them
         // since the panel was built. When a manager is missing, the last local value is kept.

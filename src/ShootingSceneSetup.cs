@@ -48,7 +48,7 @@ public class ShootingSceneSetup : MonoBehaviour
         Make<ParallaxBackground>();
         Make<GameAreaFrame>();
         Make<CameraShake>();
-        // The collider view (F5) belongs on the main camera, as its summary says.
+        // F5 toggles the outlines of the 2D colliders, drawn from the main camera.
         if (Camera.main != null) Camera.main.gameObject.AddComponent<ColliderVisualizer>();
         GameUIManager ui = Make<GameUIManager>();
         BuildStatusTexts(ui);

@@ -136,10 +136,7 @@ public class UpgradeShopUI : MonoBehaviour
         if (!active) layout.ForceSlideOut(null);
     }
 
-    /// <summary>
-    /// This class keeps no row highlight of its own: the shop rows' hover sprites belong to
-    /// UpgradeTestLayout and reset on pointer exit. Nothing to clear.
-    /// </summary>
+    // Nothing stays to clear: the BGM shop's canvas takes the pointer, and the exit resets the row or panel hover.
     public void ClearHighlight()
     {
     }

@@ -69,11 +69,6 @@ namespace UnityEngine
                 if (m_Loop) return t % len;
                 return t < len ? t : 0f;   // a finished clip rewinds, as when stopped
             }
-            set
-            {
-                float reference = paused ? pausedAt : Now;
-                startedAt = reference - Math.Max(0f, value);
-            }
         }
 
         public void Play()
@@ -82,7 +77,6 @@ namespace UnityEngine
             paused = false;
             startedAt = Now;
         }
-        public void Play(ulong delay) => Play();
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -121,7 +115,6 @@ namespace UnityEngine
         }
 
         // As Unity does: a temporary "One shot audio" object that goes away when the clip ends.
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             if (clip == null) return;

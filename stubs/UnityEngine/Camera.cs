@@ -17,7 +17,6 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => Console.WriteLine("[Application] OpenURL " + url);
         // Logs and asks the host to end its frame loop.
         internal static bool quitRequested;
@@ -34,14 +33,10 @@ namespace UnityEngine
         [SerializeField] private bool m_Orthographic = true;
         [SerializeField] private float m_OrthographicSize = 5f;
         [SerializeField] private Rect m_Rect = new Rect(0, 0, 1, 1);
-        [SerializeField] private float m_Depth;
-        [SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         [NonSerialized] private float? fixedAspect;
 
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public Rect rect
         {
             get => m_Rect;
@@ -55,8 +50,6 @@ namespace UnityEngine
         }
 
         public Rect pixelRect => new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height);
-        public int pixelWidth => (int)Math.Round(pixelRect.width);
-        public int pixelHeight => (int)Math.Round(pixelRect.height);
 
         // Width over height of the camera's part of the screen, unless set.
         public float aspect
@@ -69,7 +62,6 @@ namespace UnityEngine
             }
             set => fixedAspect = value;
         }
-        public void ResetAspect() => fixedAspect = null;
 
         // The first enabled camera on an active object tagged MainCamera.
         public static Camera main
@@ -118,6 +110,5 @@ namespace UnityEngine
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
     }
 }

@@ -42,7 +42,7 @@ namespace UnityEngine.InputSystem
     public class Keyboard : InputDevice
     {
         private readonly Dictionary<string, KeyControl> keys = new Dictionary<string, KeyControl>();
-        private static readonly string[] Names = { "Space", "Enter", "Escape", "Tab", "Backspace", "LeftArrow", "RightArrow", "UpArrow", "DownArrow", "Shift", "Ctrl", "NumpadEnter", "PageUp", "PageDown", "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S", "T", "U", "V", "W", "X", "Y", "Z", "Digit0", "Digit1", "Digit2", "Digit3", "Digit4", "Digit5", "Digit6", "Digit7", "Digit8", "Digit9", "F1", "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11", "F12" };
+        private static readonly string[] Names = { "Space", "Enter", "Escape", "LeftArrow", "RightArrow", "UpArrow", "DownArrow", "Shift", "NumpadEnter", "PageUp", "PageDown", "A", "D", "E", "F", "G", "P", "R", "S", "T", "W", "X", "Z", "Digit0", "Digit1", "Digit2", "Digit3", "Digit4", "Digit5", "Digit6", "Digit7", "Digit8", "Digit9", "F5" };
         public static Keyboard current { get; } = new Keyboard();
 
         private Keyboard()
@@ -56,42 +56,25 @@ namespace UnityEngine.InputSystem
         public KeyControl spaceKey => this["Space"];
         public KeyControl enterKey => this["Enter"];
         public KeyControl escapeKey => this["Escape"];
-        public KeyControl tabKey => this["Tab"];
-        public KeyControl backspaceKey => this["Backspace"];
         public KeyControl leftArrowKey => this["LeftArrow"];
         public KeyControl rightArrowKey => this["RightArrow"];
         public KeyControl upArrowKey => this["UpArrow"];
         public KeyControl downArrowKey => this["DownArrow"];
         public KeyControl shiftKey => this["Shift"];
-        public KeyControl ctrlKey => this["Ctrl"];
         public KeyControl numpadEnterKey => this["NumpadEnter"];
         public KeyControl pageUpKey => this["PageUp"];
         public KeyControl pageDownKey => this["PageDown"];
         public KeyControl aKey => this["A"];
-        public KeyControl bKey => this["B"];
-        public KeyControl cKey => this["C"];
         public KeyControl dKey => this["D"];
         public KeyControl eKey => this["E"];
         public KeyControl fKey => this["F"];
         public KeyControl gKey => this["G"];
-        public KeyControl hKey => this["H"];
-        public KeyControl iKey => this["I"];
-        public KeyControl jKey => this["J"];
-        public KeyControl kKey => this["K"];
-        public KeyControl lKey => this["L"];
-        public KeyControl mKey => this["M"];
-        public KeyControl nKey => this["N"];
-        public KeyControl oKey => this["O"];
         public KeyControl pKey => this["P"];
-        public KeyControl qKey => this["Q"];
         public KeyControl rKey => this["R"];
         public KeyControl sKey => this["S"];
         public KeyControl tKey => this["T"];
-        public KeyControl uKey => this["U"];
-        public KeyControl vKey => this["V"];
         public KeyControl wKey => this["W"];
         public KeyControl xKey => this["X"];
-        public KeyControl yKey => this["Y"];
         public KeyControl zKey => this["Z"];
         public KeyControl digit0Key => this["Digit0"];
         public KeyControl digit1Key => this["Digit1"];
@@ -103,18 +86,7 @@ namespace UnityEngine.InputSystem
         public KeyControl digit7Key => this["Digit7"];
         public KeyControl digit8Key => this["Digit8"];
         public KeyControl digit9Key => this["Digit9"];
-        public KeyControl f1Key => this["F1"];
-        public KeyControl f2Key => this["F2"];
-        public KeyControl f3Key => this["F3"];
-        public KeyControl f4Key => this["F4"];
         public KeyControl f5Key => this["F5"];
-        public KeyControl f6Key => this["F6"];
-        public KeyControl f7Key => this["F7"];
-        public KeyControl f8Key => this["F8"];
-        public KeyControl f9Key => this["F9"];
-        public KeyControl f10Key => this["F10"];
-        public KeyControl f11Key => this["F11"];
-        public KeyControl f12Key => this["F12"];
     }
 
     public class Pointer : InputDevice
@@ -127,7 +99,6 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; } = new Mouse();
         public Vector2Control scroll { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
-        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
         internal float pendingScroll;
     }
 
@@ -139,7 +110,6 @@ namespace UnityEngine.InputSystem
             foreach (KeyControl k in Keyboard.current.AllKeys) k.Advance();
             Mouse m = Mouse.current;
             m.leftButton.Advance();
-            m.rightButton.Advance();
             m.scroll.value = new Vector2(0, m.pendingScroll);
             m.pendingScroll = 0;
         }
@@ -148,7 +118,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (KeyControl k in Keyboard.current.AllKeys) k.target = k.now = k.before = false;
             Mouse m = Mouse.current;
-            foreach (ButtonControl b in new[] { m.leftButton, m.rightButton }) b.target = b.now = b.before = false;
+            m.leftButton.target = m.leftButton.now = m.leftButton.before = false;
             m.pendingScroll = 0;
             m.scroll.value = Vector2.zero;
             m.position.value = new Vector2(Screen.width / 2f, Screen.height / 2f);

@@ -30,9 +30,7 @@ namespace UnityEngine
             foreach (Coroutine co in World.Coroutines) if (co.owner == this) co.done = true;
         }
 
-        public void Invoke(string methodName, float time) => World.Invokes.Add(new World.PendingInvoke(this, methodName, Time.time + time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-            World.Invokes.Add(new World.PendingInvoke(this, methodName, Time.time + time, repeatRate));
+        public void Invoke(string methodName, float time) => World.Invokes.Add(new World.PendingInvoke(this, methodName, Time.time + time));
         public void CancelInvoke() => World.Invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string methodName) => World.Invokes.RemoveAll(i => i.target == this && i.method == methodName);
         public bool IsInvoking(string methodName) => World.Invokes.Exists(i => i.target == this && i.method == methodName);
@@ -65,12 +63,6 @@ namespace UnityEngine
         private readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -82,7 +82,6 @@ namespace UnityEngine
 
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
         internal virtual Shape2D WorldShape() => MakeBox(Vector2.zero);
 
@@ -135,7 +134,6 @@ namespace UnityEngine
         // The point of the collider nearest to position (position itself when inside).
         public Vector2 ClosestPoint(Vector2 position) => WorldShape().Closest(position);
 
-        public bool OverlapPoint(Vector2 point) => (WorldShape().Closest(point) - point).sqrMagnitude < 1e-10f;
     }
 
     public class BoxCollider2D : Collider2D

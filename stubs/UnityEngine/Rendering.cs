@@ -54,7 +54,6 @@ namespace UnityEngine
         public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value ?? "Default"; }
         public ShadowCastingMode shadowCastingMode { get => m_ShadowCastingMode; set => m_ShadowCastingMode = value; }
         public bool receiveShadows { get => m_ReceiveShadows; set => m_ReceiveShadows = value; }
-        public Material sharedMaterial { get => m_Material; set => m_Material = value; }
         public Material material
         {
             get
@@ -134,7 +133,6 @@ namespace UnityEngine
         public bool useWorldSpace { get => m_UseWorldSpace; set => m_UseWorldSpace = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
         internal override string DefaultShader => "Sprites/Default";
     }
 
@@ -168,8 +166,6 @@ namespace UnityEngine
 
         public Texture2D texture => tex;
         public Rect rect => spriteRect;
-        public Rect textureRect => spriteRect;
-        public float pixelsPerUnit => ppu;
         // In pixels, from the rect's bottom-left corner, as Unity reports it.
         public Vector2 pivot => new Vector2(pivotNormalized.x * spriteRect.width, pivotNormalized.y * spriteRect.height);
 
@@ -228,13 +224,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= texWidth || y >= texHeight) return;
             Pixels[y * texWidth + x] = color;
         }
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels == null || texWidth == 0 || texHeight == 0) return Color.clear;
-            x = Math.Clamp(x, 0, texWidth - 1);
-            y = Math.Clamp(y, 0, texHeight - 1);
-            return pixels[y * texWidth + x];
-        }
         public void SetPixels(Color[] colors)
         {
             if (colors == null) throw new ArgumentNullException(nameof(colors));
@@ -249,14 +238,6 @@ namespace UnityEngine
                     SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
         public Color[] GetPixels() => pixels == null ? new Color[texWidth * texHeight] : (Color[])pixels.Clone();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return result;
-        }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -282,7 +263,6 @@ namespace UnityEngine
             new RenderTexture(width, height, depthBuffer, format);
         public static void ReleaseTemporary(RenderTexture temp) { }
         public bool Create() => true;
-        public void Release() { }
     }
 
     public class Shader : Object
@@ -290,9 +270,10 @@ namespace UnityEngine
         private static readonly Dictionary<string, Shader> byName = new Dictionary<string, Shader>();
         public bool isSupported => true;
 
+        // Only the shaders listed in placeholders.txt exist.
         public static Shader Find(string name)
         {
-            if (name == null) return null;
+            if (name == null || !Resources.IsListedShader(name)) return null;
             if (!byName.TryGetValue(name, out Shader s)) byName[name] = s = new Shader { name = name };
             return s;
         }
@@ -324,7 +305,6 @@ namespace UnityEngine
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
@@ -333,12 +313,9 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : new Color(0, 0, 0, 0);
         public void SetVector(string name, Vector4 value) => colors[name] = new Color(value.x, value.y, value.z, value.w);
-        public Vector4 GetVector(string name) { Color c = GetColor(name); return new Vector4(c.r, c.g, c.b, c.a); }
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
         public void SetFloatArray(string name, float[] values) => floatArrays[name] = (float[])values.Clone();
         public void SetFloatArray(string name, List<float> values) => floatArrays[name] = values.ToArray();
-        public float[] GetFloatArray(string name) => floatArrays.TryGetValue(name, out float[] a) ? (float[])a.Clone() : null;
         public bool HasProperty(string name) =>
             floats.ContainsKey(name) || colors.ContainsKey(name) || textures.ContainsKey(name) || floatArrays.ContainsKey(name);
         public bool SetPass(int pass) => true;
@@ -348,18 +325,13 @@ namespace UnityEngine
     public static class GL
     {
         public const int LINES = 1;
-        public const int LINE_STRIP = 2;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Vertex3(float x, float y, float z) { }
-        public static void Vertex(Vector3 v) { }
         public static void Color(Color c) { }
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void MultMatrix(Matrix4x4 m) { }
-        public static void LoadOrtho() { }
     }
 
     public static class Gizmos
@@ -367,9 +339,7 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
     }
 
     public static class Graphics

@@ -12,12 +12,11 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        private static readonly string DefaultRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
-        internal static string Root = DefaultRoot;
+        private static readonly string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static Dictionary<string, string[]> placeholders;
 
-        // The art placeholder list: "sprite PATH W H [N | name,name,...]", "texture PATH W H", "audio PATH SECONDS".
+        // The placeholder list: "sprite PATH W H [N | name,name,...]", "texture PATH W H", "audio PATH SECONDS", "shader NAME [PATH]".
         private static Dictionary<string, string[]> Placeholders
         {
             get
@@ -37,9 +36,8 @@ namespace UnityEngine
             }
         }
 
-        internal static void Reset(string root)
+        internal static void Reset()
         {
-            Root = root ?? DefaultRoot;
             cache.Clear();
             placeholders = null;
         }
@@ -48,7 +46,12 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
-            if (type == typeof(Shader)) return Shader.Find(path);
+            if (type == typeof(Shader))
+            {
+                // A shader under Resources is listed by its name, then its path.
+                string[] entry = Placeholders.Values.FirstOrDefault(p => p[0] == "shader" && p.Length > 2 && p[2] == path);
+                return entry != null ? Shader.Find(entry[1]) : null;
+            }
             if (type == typeof(Font)) return GetBuiltinResource<Font>(path);
             string json = Path.Combine(Root, path + ".json");
             if (File.Exists(json))
@@ -103,10 +106,13 @@ namespace UnityEngine
             return p[3].Split(',').Select(s => s.Trim()).ToArray();
         }
 
+        internal static bool IsListedShader(string name) => Placeholders.TryGetValue(name, out string[] p) && p[0] == "shader";
+
         // A blank texture, its sprite (or sub-sprites) or a silent clip, made once per path.
         private static Object[] Art(string path)
         {
             string[] p = Placeholders[path];
+            if (p[0] == "shader") return new Object[0];
             string name = Path.GetFileName(path);
             if (p[0] == "audio")
                 return new Object[] { Cached("art:" + path, () => AudioClip.CreateSilent(name, Num(p[2]))) };

@@ -26,7 +26,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => pending = sceneName;
-        public static void LoadScene(int sceneBuildIndex) => pending = Builders.Keys.ElementAtOrDefault(sceneBuildIndex);
 
         internal static void RunPendingLoad()
         {
@@ -113,7 +112,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Put(key, value);
         public static void SetFloat(string key, float value) => Put(key, value);
         public static void SetString(string key, string value) => Put(key, value);
-        public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) { values.Remove(key); Save(); }
         public static void DeleteAll() { values.Clear(); Save(); }
         public static void Save()

@@ -9,14 +9,14 @@ namespace UnityEngine
     public static class StandIn
     {
         // Clears the world, time, input, scenes, caches and the random seed: a fresh start.
-        public static void Reset(string resourcesFolder = null, string prefsFile = null, int seed = 0)
+        public static void Reset(string prefsFile = null, int seed = 0)
         {
             World.Reset();
             TriggerPass.Reset();
             Time.Reset();
             InputState.Reset();
             SceneManager.Reset();
-            Resources.Reset(resourcesFolder);
+            Resources.Reset();
             PlayerPrefs.Open(prefsFile);
             Random.Seed(seed);
             Application.quitRequested = false;
@@ -38,7 +38,6 @@ namespace UnityEngine
         }
 
         // Key names as the Input System's (Space, Z, Escape, Enter, LeftArrow, Digit1, PageUp, F5, Shift).
-        public static bool IsKey(string key) => Keyboard.current[Canonical(key)] != null;
         public static void KeyDown(string key) => Key(key).target = true;
         public static void KeyUp(string key) => Key(key).target = false;
         private static string Canonical(string key) => key == "LeftShift" || key == "RightShift" ? "Shift" : key == "Return" ? "Enter" : key;

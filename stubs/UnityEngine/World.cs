@@ -18,9 +18,9 @@ namespace UnityEngine
 
         internal class PendingInvoke
         {
-            public MonoBehaviour target; public string method; public float at, repeat;
-            public PendingInvoke(MonoBehaviour target, string method, float at, float repeat)
-            { this.target = target; this.method = method; this.at = at; this.repeat = repeat; }
+            public MonoBehaviour target; public string method; public float at;
+            public PendingInvoke(MonoBehaviour target, string method, float at)
+            { this.target = target; this.method = method; this.at = at; }
         }
 
         internal static IEnumerable<GameObject> AllObjects() => Objects.Where(g => !g.destroyed).ToList();
@@ -244,8 +244,8 @@ namespace UnityEngine
             foreach (PendingInvoke inv in Invokes.ToList())
             {
                 if (inv.at > Time.time + 1e-5f || !Invokes.Contains(inv)) continue;
-                if (!inv.target || !inv.target.gameObject.activeInHierarchy && inv.repeat < 0) { Invokes.Remove(inv); continue; }
-                if (inv.repeat >= 0) inv.at += Math.Max(inv.repeat, 1e-4f); else Invokes.Remove(inv);
+                Invokes.Remove(inv);
+                if (!inv.target || !inv.target.gameObject.activeInHierarchy) continue;
                 Call(inv.target, inv.method);
             }
         }
@@ -259,8 +259,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
 
         internal static void Advance()

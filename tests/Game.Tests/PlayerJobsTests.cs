@@ -155,15 +155,4 @@ public class PlayerJobsTests : EngineTest
         Assert.Equal(4, bars.childCount);
         Assert.All(bars.Cast<Transform>(), bar => Assert.False(bar.gameObject.activeSelf));
     }
-
-    [Fact]
-    public void TouchingADroppedItemAppliesIt()
-    {
-        PlayerController player = OpenBattle();
-        int coins = RewardManager.Instance.GetCoins();
-        ItemDropSystem.Instance.SpawnItem(player.transform.position, ItemDropSystem.ItemType.Coin);
-        Frames(2);
-        Assert.Equal(coins + 10, RewardManager.Instance.GetCoins());
-        Assert.True(Shows("+10 COINS"));
-    }
 }

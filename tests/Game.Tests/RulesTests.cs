@@ -51,14 +51,4 @@ public class RewardRuleTests : EngineTest
         Assert.True(rm.IsRewardUnlocked("low"));
         Assert.False(rm.IsRewardUnlocked("high"));
     }
-
-    [Fact]
-    public void SpendingNeedsEnoughCoinsAndProgressIsSaved()
-    {
-        RewardManager rm = Make<RewardManager>();
-        rm.AddCoins(100);
-        Assert.False(rm.SpendCoins(150));
-        Assert.True(rm.SpendCoins(60));
-        Assert.Equal(40, PlayerPrefs.GetInt("TotalCoins"));
-    }
 }

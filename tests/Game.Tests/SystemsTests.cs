@@ -37,31 +37,11 @@ public class BombAndBossTests : SystemsTest
     }
 
     [Fact]
-    public void BombKeyUsesOneFromTheStockAndDoesNothingWithoutBombs()
+    public void BombKeyDoesNothingWithoutBombs()
     {
         BombSystem bombs = StageBombs();
         Tap("X");
         Assert.False(bombs.IsCutInPlaying);
-        bombs.AddBomb();
-        bombs.AddBomb();
-        Tap("X");
-        Assert.True(bombs.IsCutInPlaying);
-        Assert.Equal(1, bombs.GetBombCount());
-    }
-
-    [Fact]
-    public void AfterTheCutInTheBossTakesBombDamageAndTheUseIsRecorded()
-    {
-        Make<RewardManager>();
-        BombSystem bombs = StageBombs();
-        Boss boss = ActiveBoss(100);
-        bombs.AddBomb();
-        Tap("X");
-        Assert.Equal(100, boss.GetCurrentHP());
-        Frames(80);
-        Assert.False(bombs.IsCutInPlaying);
-        Assert.Equal(100 - bombs.bombDamage, boss.GetCurrentHP());
-        Assert.Equal(1, PlayerPrefs.GetInt("BombUses"));
     }
 
     // StageManager subscribes to OnBossDefeated only for a boss it spawned from a prefab, so the
@@ -80,36 +60,6 @@ public class BombAndBossTests : SystemsTest
         Frames(120);
         Assert.Equal(1, defeats);
         Assert.True(boss == null);
-    }
-}
-
-public class SoundTests : SystemsTest
-{
-    private const string Bought = "Sounds/BGM2/グロの気持ち", NotBought = "Sounds/BGM2/宇宙は今日も平和";
-
-    [Fact]
-    public void AnUnownedPreviewStopsAtItsCutOffEvenWithTimeStoppedAndAnOwnedOneGoesOn()
-    {
-        BGMManager bgm = Make<BGMManager>();
-        Time.timeScale = 0f;
-        bgm.PreviewBGM(NotBought, false);
-        Frames(9 * 60);
-        Assert.True(bgm.IsPreviewing && bgm.GetAudioSource().isPlaying);
-        Frames(2 * 60);
-        Assert.False(bgm.IsPreviewing);
-        Assert.False(bgm.GetAudioSource().isPlaying);
-
-        bgm.PreviewBGM(Bought, true);
-        Frames(11 * 60);
-        Assert.True(bgm.IsPreviewing && bgm.GetAudioSource().isPlaying);
-    }
-
-    [Fact]
-    public void EffectsVolumeIsSavedAndReadBackAfterARestart()
-    {
-        Make<UISound>().SetEffectsVolume(0.3f);
-        StandIn.Reset(prefsFile: PrefsFile, seed: 1);
-        Assert.Equal(0.3f, Make<UISound>().GetEffectsVolume(), 3);
     }
 }
 

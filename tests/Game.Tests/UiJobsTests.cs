@@ -175,6 +175,10 @@ public class UiJobsTests : EngineTest, IDisposable
         Assert.NotNull(Shown("0:00 / 0:15"));
         Click(Named("PreviewButton"));
         Assert.True(BuyBGMTestLayout.Instance.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(0f, Time.timeScale);
+        Frames(16 * 60);                                        // cut at 15 s although the shop stops time
+        Assert.False(BuyBGMTestLayout.Instance.GetComponent<AudioSource>().isPlaying);
+        Assert.NotNull(Shown("0:15 / 0:15"));
         Click(Named("buyButton"));                              // 2000 coins: nothing changes
         Assert.Equal(2000, RewardManager.Instance.GetCoins());
         RewardManager.Instance.AddCoins(1000);
@@ -236,25 +240,5 @@ public class UiJobsTests : EngineTest, IDisposable
         Assert.True(rewards.IsRewardUnlocked("reward_score_10000"));
         Assert.True(rewards.IsRewardUnlocked("reward_combo_20"));
         Assert.True(rewards.IsRewardUnlocked(rewards.GetAllRewards().First(r => r.rewardId == "reward_killed_by_tako")));
-    }
-
-    // The shop stops time (the upgrade shop opens it): an unowned preview is still cut at 15 s.
-    [Fact]
-    public void AnUnownedBgmShopPreviewStopsAtItsLimitWhileTimeIsStopped()
-    {
-        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject
-            .AddComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>();
-        BuyBGMTestLayout shop = Make<BuyBGMTestLayout>();
-        Frames(1);
-        Time.timeScale = 0f;
-        shop.OpenShop();
-        Click(Named("Row_2"));                                  // イントロな登場, not owned
-        Click(Named("PreviewButton"));
-        AudioSource preview = shop.GetComponent<AudioSource>();
-        Frames(14 * 60);
-        Assert.True(preview.isPlaying);
-        Frames(2 * 60);
-        Assert.False(preview.isPlaying);
-        Assert.NotNull(Shown("0:15 / 0:15"));
     }
 }

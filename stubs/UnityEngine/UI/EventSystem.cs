@@ -16,7 +16,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public interface IEventSystemHandler { }
@@ -25,7 +24,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public abstract class AbstractEventData
     {
@@ -37,9 +35,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem system;
-        public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
-        public BaseInputModule currentInputModule => system != null ? system.GetComponent<BaseInputModule>() : null;
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public struct RaycastResult
@@ -52,7 +48,6 @@ namespace UnityEngine.EventSystems
         public int depth;
         public int sortingOrder;
         public Vector2 screenPosition;
-        public bool isValid => module != null && gameObject != null;
         public void Clear() => this = default;
         public override string ToString() => gameObject != null ? gameObject.name : "(none)";
     }
@@ -90,7 +85,7 @@ namespace UnityEngine.EventSystems
 
     // As in Unity it handles every pointer event, so it takes them from the handlers above it.
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
-        IPointerUpHandler, IPointerClickHandler, ISubmitHandler
+        IPointerUpHandler, IPointerClickHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -116,7 +111,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
         public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
-        public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -151,8 +145,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         protected override void OnEnable()
         {
@@ -186,13 +178,6 @@ namespace UnityEngine.EventSystems
             raycastResults.AddRange(all.OrderByDescending(r => r.sortingOrder).ThenByDescending(r => r.depth));
         }
 
-        public bool IsPointerOverGameObject()
-        {
-            var results = new List<RaycastResult>();
-            var data = new PointerEventData(this) { position = Mouse.current.position.ReadValue() };
-            RaycastAll(data, results);
-            return results.Count > 0;
-        }
     }
 
     // Sends events the way Unity's ExecuteEvents does: to the enabled handlers on one object, or on

@@ -14,13 +14,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-        public void RemoveAllListeners() => listeners.Clear();
         internal void Add(Delegate d) { if (d != null) listeners.Add(d); }
-        internal void Remove(Delegate d)
-        {
-            int i = listeners.LastIndexOf(d);
-            if (i >= 0) listeners.RemoveAt(i);
-        }
         internal Delegate[] Snapshot() => listeners.ToArray();
     }
 
@@ -28,7 +22,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke()
         {
             foreach (Delegate d in Snapshot()) if (d is UnityAction a) a();
@@ -39,7 +32,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot()) if (d is UnityAction<T0> a) a(arg0);

@@ -68,19 +68,13 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
         public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         [SerializeField] private Sprite m_Sprite;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
@@ -94,8 +88,6 @@ namespace UnityEngine.UI
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         [SerializeField] private int m_FillOrigin;
         public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
-        [SerializeField] private bool m_FillClockwise = true;
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
     }
 
     public class Text : MaskableGraphic
@@ -108,8 +100,6 @@ namespace UnityEngine.UI
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
         [SerializeField] private FontStyle m_FontStyle = FontStyle.Normal;
         public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        [SerializeField] private float m_LineSpacing = 1f;
-        public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
         [SerializeField] private bool m_RichText = true;
         public bool supportRichText { get => m_RichText; set => m_RichText = value; }
         [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
@@ -139,19 +129,10 @@ namespace UnityEngine.UI
     }
 
     // Mesh effects keep their values; there is no mesh to change.
-    public class VertexHelper : IDisposable
-    {
-        public VertexHelper() { }
-        public int currentVertCount => 0;
-        public void Clear() { }
-        public void Dispose() { }
-    }
-
     [ExecuteInEditMode]
     public abstract class BaseMeshEffect : UIBehaviour
     {
         protected Graphic graphic => GetComponent<Graphic>();
-        public abstract void ModifyMesh(VertexHelper vh);
     }
 
     public class Shadow : BaseMeshEffect
@@ -160,14 +141,10 @@ namespace UnityEngine.UI
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
         public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-        [SerializeField] private bool m_UseGraphicAlpha = true;
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
-        public override void ModifyMesh(VertexHelper vh) { }
     }
 
     public class Outline : Shadow
     {
-        public override void ModifyMesh(VertexHelper vh) { }
     }
 
     [RequireComponent(typeof(Canvas))]

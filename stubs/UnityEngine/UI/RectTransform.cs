@@ -224,10 +224,8 @@ namespace UnityEngine
 
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private int m_SortingOrder;
-        [SerializeField] private bool m_OverrideSorting;
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
 
         // From an enabled CanvasScaler on the same object when there is one (Unity's scaler sets it).
         public float scaleFactor
@@ -242,19 +240,6 @@ namespace UnityEngine
         }
 
         public bool isRootCanvas => transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform != null ? transform.parent : null; t != null; t = t.parent)
-                {
-                    Canvas c = t.gameObject.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
 
         // Layout is computed on demand, so there is nothing to flush.
         public static void ForceUpdateCanvases() { }

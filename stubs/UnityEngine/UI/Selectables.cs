@@ -13,23 +13,9 @@ namespace UnityEngine.UI
         public Color pressedColor { get; set; }
         public Color selectedColor { get; set; }
         public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f,
-        };
 
         public bool Equals(ColorBlock o) => normalColor == o.normalColor && highlightedColor == o.highlightedColor &&
-            pressedColor == o.pressedColor && selectedColor == o.selectedColor && disabledColor == o.disabledColor &&
-            colorMultiplier == o.colorMultiplier && fadeDuration == o.fadeDuration;
+            pressedColor == o.pressedColor && selectedColor == o.selectedColor && disabledColor == o.disabledColor;
         public override bool Equals(object obj) => obj is ColorBlock o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(normalColor, highlightedColor, pressedColor, disabledColor);
     }
@@ -46,7 +32,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
         public Transition transition { get => m_Transition; set => m_Transition = value; }
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private ColorBlock m_Colors;
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
@@ -78,7 +64,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) => pointerInside = false;
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -98,66 +84,14 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             Press();
         }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
-    {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        [SerializeField] private bool m_IsOn;
-        [field: NonSerialized] public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool notify)
-        {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (notify) onValueChanged.Invoke(m_IsOn);
-        }
-
-        private void InternalToggle()
-        {
-            if (!isActiveAndEnabled || !IsInteractable()) return;
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
-        }
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
-    }
+    public class Toggle : Selectable { }
 
     public class Slider : Selectable
     {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float> { }
-
-        [SerializeField] private float m_Value, m_MinValue, m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
-        [field: NonSerialized] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set => m_WholeNumbers = value; }
-        public virtual float value { get => m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Math.Abs(m_MaxValue - m_MinValue) < 1e-6f ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool notify)
-        {
-            float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (wholeNumbers) v = (float)Math.Round(v);
-            if (v == m_Value) return;
-            m_Value = v;
-            if (notify) onValueChanged.Invoke(v);
-        }
+        [SerializeField] private float m_Value;
+        // Kept between the default limits, 0 and 1.
+        public virtual float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
     }
 }
