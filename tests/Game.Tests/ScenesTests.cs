@@ -30,7 +30,7 @@ public class MapAndGalleryTests : EngineTest
     }
 
     [Fact]
-    public void ALockedCellIsBoughtFromItsPopupThenOpensFullscreenAndEscReturnsToTheMap()
+    public void J19_ALockedCellIsBoughtFromItsPopupThenOpensFullscreenAndEscReturnsToTheMap()
     {
         PlayerPrefs.SetInt("FORCE_RESET_V1", 1);
         PlayerPrefs.SetInt("TotalCoins", 5000);
