@@ -16,10 +16,14 @@ public class GameOverScreen : MonoBehaviour
     {
         if (IsGameOver) return;
         IsGameOver = true;
-        // Sets the "killed by" flag (DeathBy_...) that the KilledBy rewards check.
-        if (RewardManager.Instance != null) RewardManager.Instance.RecordKilledBy(PlayerController.LastKilledBy);
-        // Closes the run as the pause menu's To Title does, then stops waves, bullets and scoring.
-        if (RewardManager.Instance != null) RewardManager.Instance.EndRun();
+        if (RewardManager.Instance != null)
+        {
+            // Sets the "killed by" flag (DeathBy_...) that the KilledBy rewards check, then closes
+            // the run as the pause menu's To Title does.
+            RewardManager.Instance.RecordKilledBy(PlayerController.LastKilledBy);
+            RewardManager.Instance.EndRun();
+        }
+        // Stops waves, bullets and scoring behind the screen.
         Time.timeScale = 0f;
         new GameObject("GameOverScreen").AddComponent<GameOverScreen>();
         Debug.Log("[GameOverScreen] Game over");
