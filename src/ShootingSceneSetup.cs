@@ -38,6 +38,7 @@ public class ShootingSceneSetup : MonoBehaviour
     {
         // Kept from an earlier scene (DontDestroyOnLoad) when there is one.
         if (RewardManager.Instance == null) Make<RewardManager>();
+        RewardManager.Instance.StartNewRun();
         if (BGMManager.Instance == null) Make<BGMManager>();
         if (UISound.Instance == null) Make<UISound>();
         if (FindFirstObjectByType<EventSystem>() == null)

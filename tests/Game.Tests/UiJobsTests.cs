@@ -218,25 +218,36 @@ public class UiJobsTests : EngineTest, IDisposable
     [Fact]
     public void J16_ProgressIsReadBackOnTheNextRunAndRewardsUnlockOnTheirConditions()
     {
+        // Three hits, each after the invincibility frames: killed by a Tako.
+        void Die()
+        {
+            for (int hit = 0; hit < 3; hit++)
+            {
+                PlayerController.Instance.TakeDamage("Tako");
+                Frames(130);
+            }
+            Assert.True(GameOverScreen.IsGameOver);
+        }
+        RegisterScene<StageSelectionSetup>("MainMenuScene");
         LoadBattle();
         RewardManager rewards = RewardManager.Instance;
         rewards.OnEnemyKilled(10000);                           // ScoreMilestone 10000
         rewards.OnComboUpdate(20);                              // ComboReach 20
+        Die();
+        Tap("Space");                                           // to the map, then the next battle in this process
+        LoadBattle();
+        rewards.OnEnemyKilled(6000);
+        Assert.Equal(10000, rewards.GetHighScore());            // the best run, not the sum
+        Assert.Equal(2, rewards.GetGamesPlayed());
         int coins = rewards.GetCoins();
-        // Three hits, each after the invincibility frames: killed by a Tako.
-        for (int hit = 0; hit < 3; hit++)
-        {
-            PlayerController.Instance.TakeDamage("Tako");
-            Frames(130);
-        }
-        Assert.True(GameOverScreen.IsGameOver);
+        Die();
 
         StandIn.Reset(prefsFile: PrefsFile, seed: 1);
         LoadBattle();
         rewards = RewardManager.Instance;
         Assert.Equal(coins, rewards.GetCoins());
         Assert.Equal(10000, rewards.GetHighScore());
-        Assert.Equal(1, rewards.GetTotalKills());
+        Assert.Equal(2, rewards.GetTotalKills());
         Assert.True(rewards.IsRewardUnlocked("reward_score_10000"));
         Assert.True(rewards.IsRewardUnlocked("reward_combo_20"));
         Assert.True(rewards.IsRewardUnlocked(rewards.GetAllRewards().First(r => r.rewardId == "reward_killed_by_tako")));
