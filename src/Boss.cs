@@ -517,7 +517,7 @@ public class Boss : BaseBoss
                     currentFrame = currentSprites.Length - 1;
                     Invoke(nameof(OnDeathComplete), 0.5f);
                 }
-                else if (currentState == BossState.Hit)
+                else if (currentState == BossState.Hit && !isPlayingAttackAnim)
                 {
                     currentState = BossState.Active;
                     currentFrame = 0;
@@ -1064,11 +1064,11 @@ public class Boss : BaseBoss
                 if (!isFlickering)
                     StartCoroutine(FlickerEffect());
             }
-            else
+            else if (currentState == BossState.Active || currentState == BossState.Hit)
             {
                 // Hit still runs UpdateActive, so movement, firing and tackling continue. It
                 // returns to Active after one loop of the idle or directional frames, because
-                // hitSprites is not used for any state.
+                // hitSprites is not used for any state. A tackle in progress is not interrupted.
                 currentState = BossState.Hit;
                 currentFrame = 0;
                 frameTimer = 0f;

@@ -957,7 +957,7 @@ public class DialogueSystem : MonoBehaviour
             
             var textTarget = GetCurrentDialogueText();
             if (textTarget != null) textTarget.text = "";
-            yield return StartCoroutine(TypewriterEffect(line.text, 0.03f));
+            yield return TypewriterEffect(line.text, 0.03f);
             
             lineFullyShown = true;
             advanceRequested = false;
@@ -972,13 +972,14 @@ public class DialogueSystem : MonoBehaviour
         }
         
         isShowingDialogue = false;
-        dialogueCoroutine = null;
         
-        // Wait 1 second after last line finishes, then hide boss
+        // Wait 1 second after last line finishes, then hide boss. The handle is kept until then,
+        // so a new sequence or HideDialogue stops this wait.
         yield return new WaitForSecondsRealtime(1f);
         
         HideBossSection();
         HideDialogueOverlay();
+        dialogueCoroutine = null;
     }
     
     public void PlayInfinityIntro()
@@ -1179,10 +1180,11 @@ public class DialogueSystem : MonoBehaviour
         {
             SetSpeaker(line.speaker, line.name);
             
-            // Clear text and start typewriter effect
+            // Clear text and start typewriter effect; it runs nested, so stopping this sequence
+            // also stops its typewriter
             var textTarget = GetCurrentDialogueText();
             if (textTarget != null) textTarget.text = "";
-            yield return StartCoroutine(TypewriterEffect(line.text, 0.03f));
+            yield return TypewriterEffect(line.text, 0.03f);
             
             // Mark line fully shown — now allow tap to advance
             lineFullyShown = true;

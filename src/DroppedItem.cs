@@ -122,6 +122,9 @@ public class DroppedItem : MonoBehaviour
             case ItemDropSystem.ItemType.Shield:
                 baseScale = 2.4f;
                 break;
+            case ItemDropSystem.ItemType.ScoreBonus:
+                baseScale = 2.8f;
+                break;
             case ItemDropSystem.ItemType.Energy:
                 baseScale = 0.068f;
                 break;

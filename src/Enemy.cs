@@ -120,6 +120,9 @@ public class Enemy : MonoBehaviour
         if (isDead)
         {
             UpdateAnimation();
+            // Without death frames the clip never ends, so the return is scheduled here.
+            if ((deathSprites == null || deathSprites.Length == 0) && !IsInvoking("ReturnToPool"))
+                Invoke("ReturnToPool", 0.5f);
             return;
         }
 

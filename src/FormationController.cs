@@ -151,7 +151,7 @@ public class FormationController : MonoBehaviour
             
             // One leader at the tip plus pairs on either side; with an even count the last pair is
             // cut to a single left wing by the count check below.
-            int half = (enemies.Count - 1) / 2;
+            int half = enemies.Count / 2;
             for (int i = 1; i <= half; i++)
             {
                 enemyOffsets.Add(new Vector3(-i * spacing, i * verticalSpacing, 0));

@@ -166,6 +166,9 @@ public class PenguinBoss : BaseBoss
 
     void UpdatePatrolling()
     {
+        // Attacks that keep the Patrolling state (Blizzard Wall, Icicle Rain) hold the boss still.
+        if (attackInProgress) return;
+
         // --- HORIZONTAL MOVEMENT ONLY ---
         // Di chuyển left-right
         transform.position += Vector3.right * horizontalDir * horizontalSpeed * Time.deltaTime;

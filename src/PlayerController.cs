@@ -161,6 +161,10 @@ public class PlayerController : MonoBehaviour
         if (DialogueSystem.Instance != null && DialogueSystem.Instance.IsShowingDialogue())
             return;
 
+        // The dead ship neither moves nor fires while its explosion plays.
+        if (currentLives <= 0)
+            return;
+
         // Invincibility only counts down past the gates above, so pauses, stage input blocks,
         // story screens and dialogue freeze the timer, the flicker and the shield animation.
         UpdateInvincibility();
@@ -470,6 +474,10 @@ public class PlayerController : MonoBehaviour
 
         if (engineFireObj != null)
             engineFireObj.SetActive(false);
+        if (engineFireTopObj != null)
+            engineFireTopObj.SetActive(false);
+        if (engineFireBottomObj != null)
+            engineFireBottomObj.SetActive(false);
 
         // With the collider off no further trigger hits arrive while the explosion plays.
         if (boxCollider != null)

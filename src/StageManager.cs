@@ -1881,7 +1881,7 @@ public class StageManager : MonoBehaviour
         if (index < 0 || index >= allStages.Count) return "Unknown";
         // The names are matched by index, so only the first stage count entries can ever be
         // returned.
-        string[] names = { "S1 Bat Boss", "S2 Pumpkin Boss", "S3 Whale Boss", "S4 Penguin Boss", "Scorpion Boss" };
+        string[] names = { "S1 Tako Boss", "S2 Pumpkin Boss", "S3 Whale Boss", "S4 Scorpion Boss", "Scorpion Boss" };
         return index < names.Length ? names[index] : allStages[index].stageName + " Boss";
     }
 

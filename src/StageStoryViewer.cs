@@ -258,7 +258,8 @@ public class StageStoryViewer : MonoBehaviour
             yield return StartCoroutine(Fade(overlayGroup, 0f, 1f, 0.4f));
         }
 
-        ShowLine(scenes[si].lines[li]);
+        // A scene without lines shows its artwork alone until the next advance.
+        if (li < scenes[si].lines.Length) ShowLine(scenes[si].lines[li]);
 
         bool done = false;
         while (!done)
@@ -288,7 +289,7 @@ public class StageStoryViewer : MonoBehaviour
                         SetArtwork(scenes[si]);
                         UpdateProgress(si, scenes.Length);
                         yield return StartCoroutine(Fade(artworkGroup, 0f, 1f, 0.3f));
-                        ShowLine(scenes[si].lines[li]);
+                        if (li < scenes[si].lines.Length) ShowLine(scenes[si].lines[li]);
                     }
                 }
             }

@@ -44,6 +44,21 @@ public class BattleFlowTests : EngineTest
     }
 
     [Fact]
+    public void J1_EveryMemberOfAPendulumFormationOfAnEvenCountMovesWithIt()
+    {
+        OpenBattle();
+        EnemyManager em = EnemyManager.Instance;
+        var earlier = em.GetActiveEnemies().ToList();
+        em.enemiesPerFormation = 4;
+        em.SpawnFormation(EnemyManager.FormationType.Pendulum);
+        Enemy[] members = em.GetActiveEnemies().Except(earlier).ToArray();
+        Assert.Equal(4, members.Length);
+        Vector3 start = members[0].transform.position;          // all spawn on one point
+        Frames(30);
+        Assert.All(members, e => Assert.NotEqual(start, e.transform.position));
+    }
+
+    [Fact]
     public void J5_PiranhaJellyfishBatAndGhostSpawnersSpawnEnemiesThatMoveFireAndDie()
     {
         OpenBattle();

@@ -76,7 +76,11 @@ public class PlayerJobsTests : EngineTest
         Bullet();
         Assert.True(Shows("Lives: 0"));
         Assert.Contains(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name == "PlayerExplosion");
-        Frames(90);
+        Vector3 wreck = player.transform.position;
+        Hold(30, "Z", "RightArrow");                            // the explosion plays: no flight, no shots
+        Assert.Equal(wreck, player.transform.position);
+        Assert.Empty(Object.FindObjectsOfType<PlayerBullet>());
+        Frames(60);
         Assert.False(player.gameObject.activeSelf);
         Assert.True(GameOverScreen.IsGameOver && Shows("GAME OVER"));
         Assert.Equal(RewardManager.Instance.GetTotalKills(), PlayerPrefs.GetInt("TotalKills"));

@@ -44,6 +44,19 @@ public class BombAndBossTests : SystemsTest
         Assert.False(bombs.IsCutInPlaying);
     }
 
+    [Fact]
+    public void AHitDuringTheTackleWarningLetsTheTackleRunAndEnd()
+    {
+        Boss boss = ActiveBoss(10);
+        boss.ConfigureChargeAndReturn(true, 1f, 10f, 10f);
+        Frames(61);
+        Assert.Equal(Boss.BossState.TackleWarning, boss.GetState());
+        boss.TakeHit(1);
+        Frames(125);                                            // the 2 s warning, then the charge and return
+        Assert.Equal(Boss.BossState.Active, boss.GetState());
+        Assert.False(boss.transform.Find("TackleWarning").gameObject.activeSelf);
+    }
+
     // StageManager subscribes to OnBossDefeated only for a boss it spawned from a prefab, so the
     // rule is checked at the boss: its death sequence ends by invoking the handler once.
     [Fact]

@@ -83,6 +83,34 @@ public class UiJobsTests : EngineTest, IDisposable
     }
 
     [Fact]
+    public void J10_StoryScenesWithoutLinesShowTheirArtworkAndTheStoryGoesOn()
+    {
+        StoryScene[] intro = Resources.LoadAll<GalleryPageData>("Data/GalleryPages").Single(p => p.stageId == 1).introStoryScenes;
+        intro[0].dialogueLines = intro[1].dialogueLines = null;
+        LoadBattle(skipStory: false);
+        Frames(4);
+        Assert.True(StageStoryViewer.Instance.IsActive);
+        for (int i = 0; i < 300 && StageManager.IsInputBlocked; i++) Tap("Space");
+        Assert.False(StageManager.IsInputBlocked);
+        Assert.False(StageStoryViewer.Instance.IsActive);       // else the ship stays frozen
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void J10_ACutInStartedInTheSecondAfterTheBossDefeatCutInKeepsItsOverlay()
+    {
+        LoadBattle();
+        DialogueSystem.Instance.PlayBossDefeat("Stage 1");
+        Frames(1);
+        for (int i = 0; i < 20 && DialogueSystem.Instance.IsShowingDialogue(); i++) Tap("Space");
+        Assert.False(DialogueSystem.Instance.IsShowingDialogue());
+        DialogueSystem.Instance.PlayInfinityIntro();
+        Frames(90);
+        Assert.True(DialogueSystem.Instance.IsShowingDialogue() && Shows("♥~... O~... ♥~~...!!"));
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
     public void J11_EscPausesClicksOnResumeHelpAndToTitleWork()
     {
         RegisterScene<StageSelectionSetup>("MainMenuScene");
