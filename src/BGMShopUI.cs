@@ -639,7 +639,8 @@ public class BGMShopUI : MonoBehaviour
         // Draws above overlay canvases with a lower sorting order.
         shopCanvas.sortingOrder = 100;
 
-        var cs = GetComponent<CanvasScaler>() ?? gameObject.AddComponent<CanvasScaler>();
+        var cs = GetComponent<CanvasScaler>();
+        if (cs == null) cs = gameObject.AddComponent<CanvasScaler>();
         cs.uiScaleMode        = CanvasScaler.ScaleMode.ScaleWithScreenSize;
         cs.referenceResolution = new Vector2(1920, 1080);
         // A value of 0.5 blends width- and height-based scaling equally against 1920 x 1080.

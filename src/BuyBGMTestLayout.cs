@@ -117,9 +117,10 @@ public class BuyBGMTestLayout : MonoBehaviour {
             canvas.gameObject.SetActive(false);
             shopOpen = false;
         }
-        // Overwrites the table's owned flags with saved purchases. Build has already drawn the
-        // rows from the table's own flags, and OpenShop syncs and redraws again.
+        // Overwrites the table's owned flags with saved purchases and redraws the rows that Build
+        // drew from the table's own flags; OpenShop syncs and redraws again.
         SyncOwnedFromPrefs();
+        RefreshRows();
     }
 
     // ── Build ─────────────────────────────────────────────────────────────────

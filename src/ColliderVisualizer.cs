@@ -211,6 +211,8 @@ public class ColliderVisualizer : MonoBehaviour
 
     private void OnDestroy()
     {
+        // The hidden material is never saved or unloaded with the scene.
+        if (lineMaterial != null) DestroyImmediate(lineMaterial);
         // Only the registered instance clears the slot, so a destroyed duplicate leaves it alone.
         if (Instance == this)
         {

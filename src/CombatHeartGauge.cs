@@ -200,6 +200,11 @@ public class CombatHeartGauge : MonoBehaviour
             wavyMat.SetFloat("_WaveAmplitude", WAVE_AMPLITUDE);
             wavyMat.SetFloat("_WaveSpeed", WAVE_SPEED);
         }
+        else if (heartColor != null)
+        {
+            // Without the shader the built-in vertical fill shows the power.
+            heartColor.fillAmount = displayFill;
+        }
         if (faceImage != null && faceRect != null)
         {
             UpdateFace();
@@ -295,8 +300,8 @@ public class CombatHeartGauge : MonoBehaviour
         Shader wavyShader = Resources.Load<Shader>("Shaders/WavyHeartFill")
                             ?? Shader.Find("Custom/WavyHeartFill");
 
-        // Without the shader, the heart falls back to a built-in bottom-up vertical fill. Update
-        // only writes to wavyMat, so this fallback stays at 0.
+        // Without the shader, the heart falls back to a built-in bottom-up vertical fill, whose
+        // amount Update sets.
         if (wavyShader != null)
         {
             wavyMat = new Material(wavyShader);
@@ -457,7 +462,9 @@ public class CombatHeartGauge : MonoBehaviour
         RenderTexture.ReleaseTemporary(rt);
 
         Color[] px = copy.GetPixels();
-        Object.Destroy(copy);
+        // The bake menu runs this in edit mode, where only DestroyImmediate frees the copy.
+        if (Application.isPlaying) Object.Destroy(copy);
+        else Object.DestroyImmediate(copy);
 
         // 스프라이트 로컬 픽셀 행 0=하단, h-1=상단
         int firstLR = -1, lastLR = -1;

@@ -641,11 +641,11 @@ public class FlopCDPlayerDisplay : MonoBehaviour
         var playlist = BGMManager.Instance.GetOwnedBattleTracks();
         if (playlist.Length == 0) return;
 
-        // IndexOf returns -1 when the current path is not in the owned list. Prev then wraps to
-        // the last track (-1 - 1 + n) % n = n - 2, which is the second-to-last, and Next goes to
-        // index 0.
+        // IndexOf returns -1 when the current path is not in the owned list. It is taken as index
+        // 0, so Prev wraps to the last track, as Next goes to index 0.
         string currentClip = BGMManager.Instance.BattleBGMPath;
         int currentIndex = Array.IndexOf(playlist, currentClip);
+        if (currentIndex < 0) currentIndex = 0;
 
         // Adding playlist.Length keeps the operand non-negative, since C# % can return a negative
         // value. For example, index 0 with 5 tracks gives (0 - 1 + 5) % 5 = 4.
@@ -888,8 +888,9 @@ public class FlopCDPlayerDisplay : MonoBehaviour
         float texW = tex.width;
         float texH = tex.height;
 
-        // A new Sprite is created each time the track changes and the previous one is not
+        // A new Sprite is created each time the track changes; the previous one, made here too, is
         // destroyed.
+        if (img.sprite != null) Destroy(img.sprite);
         Sprite spr = Sprite.Create(tex, new Rect(0, 0, texW, texH), new Vector2(0.5f, 0.5f), 100f);
         img.sprite = spr;
         img.preserveAspect = false;
@@ -1109,8 +1110,9 @@ public class FlopCDPlayerDisplay : MonoBehaviour
         }
         else if (foundCount == 0 && allSprites.Length > 0)
         {
-            // それでも見つからなければ全スプライトを使用
-            eqSprites = allSprites;
+            // それでも見つからなければ全スプライトを使用 (the last one also serves the higher levels)
+            for (int i = 0; i < EQ_LEVELS; i++)
+                eqSprites[i] = allSprites[Mathf.Min(i, allSprites.Length - 1)];
             foundCount = allSprites.Length;
         }
 

@@ -21,6 +21,13 @@ public class FollowMouse : MonoBehaviour
         vLine = CreateLine("CrosshairV");
     }
 
+    void OnDestroy()
+    {
+        // The lines sit under the parent, so they and their materials go with this object here.
+        if (hLine != null) { Destroy(hLine.material); Destroy(hLine.gameObject); }
+        if (vLine != null) { Destroy(vLine.material); Destroy(vLine.gameObject); }
+    }
+
     LineRenderer CreateLine(string name)
     {
         GameObject go = new GameObject(name);

@@ -45,6 +45,12 @@ public class GlobeDisplay : MonoBehaviour
 
     [HideInInspector] public bool externalScaleControl = false;
 
+    void OnDestroy()
+    {
+        // The runtime material is this globe's own.
+        if (mat != null) Destroy(mat);
+    }
+
     void Start()
     {
         CreateGlobe();

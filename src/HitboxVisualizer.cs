@@ -22,6 +22,12 @@ public class HitboxVisualizer : MonoBehaviour
         SetupLineRenderer();
     }
 
+    void OnDestroy()
+    {
+        // Each instance made its own material.
+        if (lineRenderer != null) Destroy(lineRenderer.material);
+    }
+
     void SetupLineRenderer()
     {
         // Without a collider no line is created, and LateUpdate then returns at once.

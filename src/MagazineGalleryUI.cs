@@ -358,9 +358,11 @@ public class MagazineGalleryUI : MonoBehaviour
                 var item = items[itemIdx];
                 cellButtons[i].interactable = true;
                 cellImages[i].sprite = item.thumbnail;
-                cellImages[i].color = Color.black;  // 구조물 색상
+                // A locked picture shows as a black silhouette with its price.
+                cellImages[i].color = item.unlocked ? Color.white : Color.black;  // 구조물 색상
                 cellLockTexts[i].gameObject.SetActive(!item.unlocked);
-                cellPriceTexts[i].gameObject.SetActive(false);
+                cellPriceTexts[i].text = $"{item.price:N0}G";
+                cellPriceTexts[i].gameObject.SetActive(!item.unlocked);
             }
             else
             {
@@ -399,9 +401,9 @@ public class MagazineGalleryUI : MonoBehaviour
         if (itemIdx < 0 || itemIdx >= items.Count) return;
         if (!items[itemIdx].unlocked) return;
         currentFullscreenIdx = itemIdx;
-        fullscreenImage.sprite = null;
-        fullscreenImage.color = Color.black;
-        fullscreenImage.preserveAspect = false;
+        fullscreenImage.sprite = items[itemIdx].fullImage;
+        fullscreenImage.color = Color.white;
+        fullscreenImage.preserveAspect = true;
         fullscreenPanel.SetActive(true);
         isFullscreen = true;
     }

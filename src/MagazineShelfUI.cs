@@ -221,7 +221,8 @@ public class MagazineShelfUI : MonoBehaviour
             UnityEngine.Object.Destroy(instance.gameObject);
             instance = null;
             // The popup references are statics shared across instances. They are cleared so they
-            // do not point at objects from the destroyed shelf.
+            // do not point at objects from the destroyed shelf. The popup is a root of its own.
+            if (popupOverlay != null) UnityEngine.Object.Destroy(popupOverlay);
             popupOverlay = null;
             popupContent = null;
             popupBorder = null;

@@ -681,8 +681,9 @@ public partial class PauseMenu : MonoBehaviour
             if (hintTextRect != null) hintTextRect.anchoredPosition = new Vector2(0f, -200f);
         }
 
-        UpdateHighlight();
+        // The panel is shown first: the highlight skips buttons that are not active.
         pausePanel.SetActive(true);
+        UpdateHighlight();
     }
 
     /// <summary>

@@ -192,7 +192,7 @@ public class PlanetZoomTransition : MonoBehaviour
             }
 
             // Camera shake: same sqrt envelope as speed lines
-            float shakeAmount = Mathf.Sqrt(t) * shakeMax;
+            float shakeAmount = Mathf.Sqrt(rawT) * shakeMax;
             // PerlinNoise returns roughly 0..1. Subtracting 0.5 and doubling gives ±shakeAmount.
             // The swapped arguments give X and Y independent noise.
             float nx = (Mathf.PerlinNoise(Time.time * 25f, 0f) - 0.5f) * 2f * shakeAmount;
@@ -230,8 +230,9 @@ public class PlanetZoomTransition : MonoBehaviour
         if (lockOnCanvas != null) { Destroy(lockOnCanvas); lockOnCanvas = null; }
         lockOnBracketsRT = null;
 
-        // Remove speed line overlay
+        // Remove speed line overlay and its material
         if (speedLineCanvas != null) Destroy(speedLineCanvas);
+        if (speedLineMat != null) Destroy(speedLineMat);
 
         // Notify systems that the planet was selected
         StageSelectionSetup.OnPlanetClicked?.Invoke(planetName);
@@ -246,6 +247,7 @@ public class PlanetZoomTransition : MonoBehaviour
         // hand if this component goes away mid-zoom.
         if (lockOnCanvas != null) { Destroy(lockOnCanvas); lockOnCanvas = null; }
         if (speedLineCanvas != null) { Destroy(speedLineCanvas); speedLineCanvas = null; }
+        if (speedLineMat != null) Destroy(speedLineMat);
     }
 
     // ===== Lock-on Targeting Effect =====

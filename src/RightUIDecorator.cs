@@ -122,6 +122,8 @@ public class RightUIDecorator : MonoBehaviour
 
     void OnEnable()
     {
+        // A duplicate that Awake destroys in play builds no HUD and leaves HUDCanvas alone.
+        if (Application.isPlaying && Instance != this) return;
         // On first enable this runs before Start, and the list may still be empty. Building is
         // then left to Start, which fills the styles first.
         if (!uiCreated && styles.Count > 0)

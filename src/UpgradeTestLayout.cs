@@ -425,10 +425,9 @@ public class UpgradeTestLayout : MonoBehaviour
         AddTrigger(trigger, EventTriggerType.PointerEnter, () => { img.sprite = hoverSpr; });
         AddTrigger(trigger, EventTriggerType.PointerExit,  () => { img.sprite = idleSpr; btnRT.localScale = Vector3.one; });
         AddTrigger(trigger, EventTriggerType.PointerDown,  () => { img.sprite = hoverSpr; btnRT.localScale = Vector3.one * 0.92f; });
-        // The purchase fires on PointerUp, not on a click. PointerUp is delivered to the object
-        // that received the press, so releasing after dragging off the button still runs
-        // DoUpgrade.
-        AddTrigger(trigger, EventTriggerType.PointerUp,    () => { btnRT.localScale = Vector3.one; img.sprite = idleSpr; DoUpgrade(row); });
+        // The purchase fires on a click, so releasing after dragging off the button cancels it.
+        AddTrigger(trigger, EventTriggerType.PointerUp,    () => { btnRT.localScale = Vector3.one; img.sprite = idleSpr; });
+        AddTrigger(trigger, EventTriggerType.PointerClick, () => DoUpgrade(row));
     }
 
     void BuildBottomButton(Transform root, string label, Font font,
@@ -728,9 +727,9 @@ public class UpgradeTestLayout : MonoBehaviour
                 if (mouseOnPanel && !BlockSlideIn) {
                     panelSlideState = PanelSlideState.SlidingIn;
                     float curX = panelContainerRT.anchoredPosition.x;
-                    // Re-enter SlidingIn at the fraction of the way on-screen given by the current
-                    // x, instead of restarting from fully off-screen.
-                    panelSlideT = Mathf.InverseLerp(offScreenLeft, 0f, curX);
+                    // Re-enter SlidingIn where the eased slide gives the current x, instead of
+                    // restarting from fully off-screen: the inverse of the ease-out cubic.
+                    panelSlideT = 1f - Mathf.Pow(1f - Mathf.InverseLerp(offScreenLeft, 0f, curX), 1f / 3f);
                     break;
                 }
                 panelSlideT += Time.unscaledDeltaTime / SLIDE_OUT_DURATION;
@@ -855,17 +854,23 @@ public class UpgradeTestLayout : MonoBehaviour
     // Soft-zoom hover: 1.12x on enter, 1.0x on exit, 0.95x on press
     void AddHoverTrigger(EventTrigger trigger, RectTransform rt, System.Action onClick)
     {
+        // One tween per element: a new one stops the last, so an older one cannot finish later.
+        Coroutine tween = null;
+        System.Func<float, float, Coroutine> scaleTo = (target, duration) => {
+            if (tween != null) StopCoroutine(tween);
+            return tween = StartCoroutine(ScaleTo(rt, target, duration));
+        };
         AddTrigger(trigger, EventTriggerType.PointerEnter,
-            () => StartCoroutine(ScaleTo(rt, HOVER_SCALE, 0.1f)));
+            () => scaleTo(HOVER_SCALE, 0.1f));
         AddTrigger(trigger, EventTriggerType.PointerExit,
-            () => StartCoroutine(ScaleTo(rt, 1f,         0.1f)));
+            () => scaleTo(1f,         0.1f));
         AddTrigger(trigger, EventTriggerType.PointerDown,
-            () => StartCoroutine(ScaleTo(rt, PRESS_SCALE, 0.05f)));
+            () => scaleTo(PRESS_SCALE, 0.05f));
         AddTrigger(trigger, EventTriggerType.PointerUp,
             () => {
                 // Return to the hover scale, not 1, because the pointer is still over the element
                 // after release.
-                StartCoroutine(ScaleTo(rt, HOVER_SCALE, 0.08f));
+                scaleTo(HOVER_SCALE, 0.08f);
                 onClick?.Invoke();
             });
     }
@@ -916,11 +921,11 @@ public class UpgradeTestLayout : MonoBehaviour
     }
 
     /// <summary>
-    /// Integer division truncates, e.g. 2500 → "2K G", 7500 → "7K G", 12500 → "12K G", 999 → "999
-    /// G".
+    /// Thousands keep one decimal, e.g. 2500 → "2.5K G", 10000 → "10K G", 12500 → "12.5K G", 999 →
+    /// "999 G".
     /// </summary>
     static string FormatCost(int amount) {
-        if (amount >= 1000) return (amount/1000) + "K G";
+        if (amount >= 1000) return (amount / 1000f).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "K G";
         return amount + " G";
     }
 

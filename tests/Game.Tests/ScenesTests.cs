@@ -40,6 +40,7 @@ public class MapAndGalleryTests : EngineTest
         Frames(2);
         int Locked() => Object.FindObjectsOfType<Text>().Count(t => t.text == "LOCKED" && t.gameObject.activeInHierarchy);
         Assert.Equal(9, Locked());
+        Assert.True(Shows("2,000G") && Shows("10,000G"));       // each locked cell shows its price
         Click(635, 790);
         Assert.True(Shows("Your gold: 5,000G") && Shows("2,000G"));
         Tap("Escape");
@@ -47,10 +48,15 @@ public class MapAndGalleryTests : EngineTest
         Click(635, 790);
         Click(Object.FindObjectsOfType<Text>().First(t => t.text == "BUY"));
         Assert.Equal(3000, RewardManager.Instance.GetCoins());
-        Assert.True(Shows("3,000G") && !Shows("BUY"));
+        Assert.True(GameObject.Find("GoldDisplay").GetComponent<Text>().text == "3,000G" && !Shows("BUY"));
         Assert.Equal(8, Locked());
+        Image cell = GameObject.Find("Cell_0_0").GetComponent<Image>();
+        Assert.Equal(Color.white, cell.color);                  // the bought picture, no longer a silhouette
+        Assert.False(Shows("2,000G"));
         Click(635, 790);
         Assert.True(GameObject.Find("FullscreenPanel").activeInHierarchy);
+        Image full = GameObject.Find("FS_Image").GetComponent<Image>();
+        Assert.True(full.sprite == cell.sprite && full.color == Color.white);
         Tap("Escape");
         Tap("Escape");
         Assert.Equal("MainMenuScene", SceneManager.GetActiveScene().name);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -105,5 +106,19 @@ public class PauseMenuTests : SystemsTest
         StandIn.KeyUp("Shift");
         Assert.Equal(0.6f, BGMManager.Instance.GetBGMVolume(), 3);
         Assert.Equal(0.6f, UISound.EffectsVolume, 3);
+    }
+
+    [Fact]
+    public void PausingAgainHighlightsResumeAloneWhateverWasSelectedBefore()
+    {
+        LoadBattleScene();
+        Tap("Escape");
+        Tap("DownArrow");                                       // Settings
+        Tap("Escape");                                          // back into play
+        Tap("Escape");
+        Sprite Button(string label) =>
+            UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().First(t => t.text == label).transform.parent.GetComponent<UnityEngine.UI.Image>().sprite;
+        Assert.Equal("Button_Hover", Button("Resume").name);
+        Assert.Equal("Button_Normal", Button("Settings").name);
     }
 }
