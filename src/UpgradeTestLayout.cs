@@ -455,7 +455,8 @@ public class UpgradeTestLayout : MonoBehaviour
         AddTrigger(trigger, EventTriggerType.PointerEnter, () => { img.color = Color.white; });
         AddTrigger(trigger, EventTriggerType.PointerExit,  () => { img.color = new Color(1,1,1,0f); });
         AddTrigger(trigger, EventTriggerType.PointerDown,  () => { img.color = Color.white; });
-        AddTrigger(trigger, EventTriggerType.PointerUp,    () => { img.color = new Color(1,1,1,0f); onClick?.Invoke(); });
+        AddTrigger(trigger, EventTriggerType.PointerUp,    () => { img.color = new Color(1,1,1,0f); });
+        AddTrigger(trigger, EventTriggerType.PointerClick, () => onClick?.Invoke());
     }
 
     // ---- RIGHT PANEL (BGM SHOP + BUY MAGAZINE) ----
@@ -856,9 +857,9 @@ public class UpgradeTestLayout : MonoBehaviour
     {
         // One tween per element: a new one stops the last, so an older one cannot finish later.
         Coroutine tween = null;
-        System.Func<float, float, Coroutine> scaleTo = (target, duration) => {
+        System.Action<float, float> scaleTo = (target, duration) => {
             if (tween != null) StopCoroutine(tween);
-            return tween = StartCoroutine(ScaleTo(rt, target, duration));
+            tween = StartCoroutine(ScaleTo(rt, target, duration));
         };
         AddTrigger(trigger, EventTriggerType.PointerEnter,
             () => scaleTo(HOVER_SCALE, 0.1f));
@@ -871,8 +872,9 @@ public class UpgradeTestLayout : MonoBehaviour
                 // Return to the hover scale, not 1, because the pointer is still over the element
                 // after release.
                 scaleTo(HOVER_SCALE, 0.08f);
-                onClick?.Invoke();
             });
+        // As on the row buttons, only a release over the element clicks it.
+        AddTrigger(trigger, EventTriggerType.PointerClick, () => onClick?.Invoke());
     }
 
     /// <summary>
