@@ -90,8 +90,7 @@ public class UiJobsTests : EngineTest, IDisposable
         LoadBattle(skipStory: false);
         Frames(4);
         Assert.True(StageStoryViewer.Instance.IsActive);
-        for (int i = 0; i < 300 && StageManager.IsInputBlocked; i++) Tap("Space");
-        Assert.False(StageManager.IsInputBlocked);
+        TapUntil(() => !StageManager.IsInputBlocked);
         Assert.False(StageStoryViewer.Instance.IsActive);       // else the ship stays frozen
         Assert.Equal(1f, Time.timeScale);
     }
@@ -102,8 +101,7 @@ public class UiJobsTests : EngineTest, IDisposable
         LoadBattle();
         DialogueSystem.Instance.PlayBossDefeat("Stage 1");
         Frames(1);
-        for (int i = 0; i < 20 && DialogueSystem.Instance.IsShowingDialogue(); i++) Tap("Space");
-        Assert.False(DialogueSystem.Instance.IsShowingDialogue());
+        TapUntil(() => !DialogueSystem.Instance.IsShowingDialogue());
         DialogueSystem.Instance.PlayInfinityIntro();
         Frames(90);
         Assert.True(DialogueSystem.Instance.IsShowingDialogue() && Shows("♥~... O~... ♥~~...!!"));
