@@ -50,12 +50,12 @@ public class Boss : BaseBoss
 
     [Header("Movement Settings")]
     public float enterSpeed = 2f;
-    public float targetY = 3f;
-    public float horizontalSpeed = 1f;
-    public float horizontalRange = 2f;
+    public float targetX = 3f;
+    public float verticalSpeed = 1f;
+    public float verticalRange = 2f;
     public enum BossState { Spawning, Entering, Enabling, Active, Hit, TackleWarning, Tackling, TackleReturn, Death }
     private BossState currentState = BossState.Entering;
-    private float horizontalDirection = 1f;
+    private float verticalDirection = 1f;
 
     [Header("Identity")]
     public string bossName = "Boss";
@@ -87,9 +87,9 @@ public class Boss : BaseBoss
     public float tackleSpeed = 12f;
     public float tackleCooldown = 8f;
     private float tackleReturnSpeed = 5f;
-    public float tackleXTracking = 2f;
+    public float tackleYTracking = 2f;
     private float tackleTimer = 0f;
-    private float tackleTargetX = 0f;
+    private float tackleTargetY = 0f;
 
     private bool chargeAndReturn = false;
     private Vector3 chargeTargetPos;
@@ -179,7 +179,7 @@ public class Boss : BaseBoss
             currentFrame = 0;
             frameTimer = 0f;
 
-            transform.position = new Vector3(targetY, transform.position.y, 0f);
+            transform.position = new Vector3(targetX, transform.position.y, 0f);
             startPosition = transform.position;
 
             spriteRenderer.sprite = spawnSprites[0];
@@ -259,13 +259,13 @@ public class Boss : BaseBoss
 
     private void UpdateEntering()
     {
-        // The boss moves left until x reaches targetY, then snaps there so it never ends short or
+        // The boss moves left until x reaches targetX, then snaps there so it never ends short or
         // past that point.
         transform.position += Vector3.left * enterSpeed * Time.deltaTime;
 
-        if (transform.position.x <= targetY)
+        if (transform.position.x <= targetX)
         {
-            transform.position = new Vector3(targetY, transform.position.y, 0f);
+            transform.position = new Vector3(targetX, transform.position.y, 0f);
             // The sway below is measured from this anchor, so it must be reset every time the boss
             // settles.
             startPosition = transform.position;
@@ -289,13 +289,13 @@ public class Boss : BaseBoss
 
     private void UpdateActive()
     {
-        transform.position += Vector3.up * horizontalDirection * horizontalSpeed * Time.deltaTime;
+        transform.position += Vector3.up * verticalDirection * verticalSpeed * Time.deltaTime;
 
-        // The direction flips once the distance from the anchor passes horizontalRange. The step
+        // The direction flips once the distance from the anchor passes verticalRange. The step
         // that crossed it is kept, so the turn point can be slightly beyond the range.
-        if (Mathf.Abs(transform.position.y - startPosition.y) > horizontalRange)
+        if (Mathf.Abs(transform.position.y - startPosition.y) > verticalRange)
         {
-            horizontalDirection *= -1f;
+            verticalDirection *= -1f;
         }
 
         if (inAttackCooldown)
@@ -358,7 +358,7 @@ public class Boss : BaseBoss
         }
         else
         {
-            tackleTargetX = player != null ? player.transform.position.y : transform.position.y;
+            tackleTargetY = player != null ? player.transform.position.y : transform.position.y;
         }
 
         // The warning runs a fixed 2 seconds before the tackle moves. The target is captured now,
@@ -432,22 +432,22 @@ public class Boss : BaseBoss
         Vector3 moveLeft = Vector3.left * tackleSpeed * Time.deltaTime;
         transform.position += moveLeft;
 
-        float yDiff = tackleTargetX - transform.position.y;
-        // The vertical pull toward the recorded target is clamped to tackleXTracking units per
+        float yDiff = tackleTargetY - transform.position.y;
+        // The vertical pull toward the recorded target is clamped to tackleYTracking units per
         // second, so the steer is gradual.
-        float xTrack = Mathf.Clamp(yDiff, -tackleXTracking, tackleXTracking) * Time.deltaTime;
-        transform.position += new Vector3(0f, xTrack, 0f);
+        float yTrack = Mathf.Clamp(yDiff, -tackleYTracking, tackleYTracking) * Time.deltaTime;
+        transform.position += new Vector3(0f, yTrack, 0f);
 
         Camera cam = Camera.main;
         if (cam != null)
         {
-            float screenRightEdge = cam.ViewportToWorldPoint(new Vector3(0f, 0f, 0f)).x;
-            if (transform.position.x < screenRightEdge - 1f)
+            float screenLeftEdge = cam.ViewportToWorldPoint(new Vector3(0f, 0f, 0f)).x;
+            if (transform.position.x < screenLeftEdge - 1f)
             {
-                float screenLeftEdge = cam.ViewportToWorldPoint(new Vector3(1f, 0f, 0f)).x;
+                float screenRightEdge = cam.ViewportToWorldPoint(new Vector3(1f, 0f, 0f)).x;
                 // After passing the viewport check the boss jumps to the other viewport side at
                 // its anchor height, then heads back.
-                transform.position = new Vector3(screenLeftEdge + 1f, startPosition.y, 0f);
+                transform.position = new Vector3(screenRightEdge + 1f, startPosition.y, 0f);
                 currentState = BossState.TackleReturn;
                 currentFrame = 0;
                 frameTimer = 0f;
@@ -478,12 +478,12 @@ public class Boss : BaseBoss
             }
             return;
         }
-        Vector3 moveRight = Vector3.left * tackleReturnSpeed * Time.deltaTime;
-        transform.position += moveRight;
+        Vector3 moveLeft = Vector3.left * tackleReturnSpeed * Time.deltaTime;
+        transform.position += moveLeft;
 
-        if (transform.position.x <= targetY)
+        if (transform.position.x <= targetX)
         {
-            transform.position = new Vector3(targetY, transform.position.y, 0f);
+            transform.position = new Vector3(targetX, transform.position.y, 0f);
             startPosition = transform.position;
             currentState = BossState.Active;
             currentFrame = 0;
@@ -1195,8 +1195,8 @@ public class Boss : BaseBoss
         maxHP = hp;
         currentHP = hp;
         fireRate = rate;
-        horizontalSpeed = hSpeed;
-        horizontalRange = hRange;
+        verticalSpeed = hSpeed;
+        verticalRange = hRange;
         bossScale = scale;
         enterSpeed = eSpeed;
         patternChangeInterval = patInterval;
@@ -1223,7 +1223,7 @@ public class Boss : BaseBoss
             currentState = BossState.Spawning;
             currentFrame = 0;
             frameTimer = 0f;
-            transform.position = new Vector3(targetY, transform.position.y, 0f);
+            transform.position = new Vector3(targetX, transform.position.y, 0f);
             startPosition = transform.position;
             if (spriteRenderer != null) spriteRenderer.sprite = spawnSprites[0];
         }
