@@ -730,8 +730,8 @@ public class EnemyManager : MonoBehaviour
         {
             // A quarter of the playable height bounds the offset; with bounds 5 and -5 that is (10
             // - 2) / 4 = 2, so Y lies in -2..2.
-            float screenHeight = (GameBoundary.Instance.TopBound - GameBoundary.Instance.BottomBound - 2f) / 4f;
-            spawnY = Random.Range(-screenHeight, screenHeight);
+            float maxYOffset = (GameBoundary.Instance.TopBound - GameBoundary.Instance.BottomBound - 2f) / 4f;
+            spawnY = Random.Range(-maxYOffset, maxYOffset);
         }
         
         Vector3 center = new Vector3(spawnX, spawnY, 0);
@@ -1673,8 +1673,8 @@ public class EnemyManager : MonoBehaviour
             spawnY = Mathf.Clamp(spawnY, lowerBound, upperBound);
             
             // Slight stagger on X offset
-            float xOffset = spawnX + Random.Range(0f, 1.5f);
-            Vector3 spawnPos = new Vector3(xOffset, spawnY, 0f);
+            float staggeredX = spawnX + Random.Range(0f, 1.5f);
+            Vector3 spawnPos = new Vector3(staggeredX, spawnY, 0f);
 
             GameObject batObj = new GameObject("BatEnemy");
             BatEnemy bat = batObj.AddComponent<BatEnemy>();

@@ -323,11 +323,11 @@ public class PenguinBoss : BaseBoss
 
         // The gap center stays within ±1.7 so that, with a 0.65 half-width, the gap (1.3 wide)
         // always lies inside the -3..3 arena.
-        float gapScaleX = Random.Range(-1.7f, 1.7f);
+        float gapCenterX = Random.Range(-1.7f, 1.7f);
 
         // ---- 2 Segments with big gap ----
-        float[] bl = new float[] { PATROL_LEFT, gapScaleX + 0.65f };
-        float[] br = new float[] { gapScaleX - 0.65f, PATROL_RIGHT };
+        float[] bl = new float[] { PATROL_LEFT, gapCenterX + 0.65f };
+        float[] br = new float[] { gapCenterX - 0.65f, PATROL_RIGHT };
 
         Sprite pixel = GetWhitePixelSprite();
 
@@ -429,10 +429,10 @@ public class PenguinBoss : BaseBoss
         animFrame = 0;
         // Waits one full pass of the start clip: frame count × 0.07 s, e.g. 6 frames → 0.42 s. A
         // missing clip falls back to 6 frames' worth.
-        int startKnob = (startSprs != null && startSprs.Length > 0) 
+        int startFrameCount = (startSprs != null && startSprs.Length > 0) 
                             ? startSprs.Length 
                             : 6;
-        yield return new WaitForSeconds(startKnob * SLIDE_FRAME_TIME);
+        yield return new WaitForSeconds(startFrameCount * SLIDE_FRAME_TIME);
 
         // ---- PHASE 2: Slide Loop (movement + attacks) ----
         state = PenguinState.AttackSlideLoop;
@@ -481,10 +481,10 @@ public class PenguinBoss : BaseBoss
         SetAnim(endSprs);
         animFrame = 0;
 
-        int endKnob = (endSprs != null && endSprs.Length > 0) 
+        int endFrameCount = (endSprs != null && endSprs.Length > 0) 
                             ? endSprs.Length 
                             : 6;
-        yield return new WaitForSeconds(endKnob * SLIDE_FRAME_TIME);
+        yield return new WaitForSeconds(endFrameCount * SLIDE_FRAME_TIME);
 
         // After a slide the boss patrols back toward center, away from the edge it stopped at.
         horizontalDir = transform.position.x >= 0f ? -1f : 1f;
@@ -535,8 +535,7 @@ public class PenguinBoss : BaseBoss
             yield return new WaitForSeconds(0.45f);
         }
 
-        Vector3 currentPos = transform.position;
-        yield return StartCoroutine(MoveToPosition(currentPos, origPos, 0.35f));
+        yield return StartCoroutine(MoveToPosition(transform.position, origPos, 0.35f));
 
         yield return new WaitForSeconds(0.4f);
         EndAttack();

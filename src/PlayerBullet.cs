@@ -441,22 +441,22 @@ public class PlayerBullet : MonoBehaviour
 
             // Step 1: Find the closest point on the enemy's collider to the bullet
             // This gives us the exact impact location where the collision occurred.
-            Vector3 closestPoint = (Vector3)other.ClosestPoint(transform.position);
+            Vector3 closestPoint = other.ClosestPoint(transform.position);
             
             // Step 2: Get the collider's center in world space.
             Vector3 colliderCenter = other.bounds.center;
             
             // Step 3: Clamp the offset from the center to 65% of the collider's extents,
             // so the splash starts inside the enemy but still toward the impact side.
-            const float bulletOffset = 0.65f;
+            const float extentFraction = 0.65f;
 
             // Worked example: bounds extents (1, 0.5) give a clamp box of ±0.65 by ±0.325, so a
             // closest point 1.0 right of center becomes an offset of 0.65, and the splash lands
             // inside the sprite.
-            Vector3 extNeg = other.bounds.extents*bulletOffset;
+            Vector3 clampExtents = other.bounds.extents*extentFraction;
             Vector3 deltaP = closestPoint - colliderCenter;
-            deltaP.x = Mathf.Clamp(deltaP.x, -extNeg.x, extNeg.x);
-            deltaP.y = Mathf.Clamp(deltaP.y, -extNeg.y, extNeg.y);
+            deltaP.x = Mathf.Clamp(deltaP.x, -clampExtents.x, clampExtents.x);
+            deltaP.y = Mathf.Clamp(deltaP.y, -clampExtents.y, clampExtents.y);
             // Z offset is dropped so the splash keeps the collider center's depth rather than the
             // bullet's.
             deltaP.z = 0;

@@ -300,17 +300,17 @@ public class PlayerFireSystem : MonoBehaviour {
     private void DeactivatePowerUp() {
         powerUpActive = false;
 
-        float fireRateLevel = 0f;
-        int damageLevel = 0;
+        float fireRateMultiplier = 0f;
+        int damageBonus = 0;
         if (UpgradeSystem.Instance != null) {
-            fireRateLevel = UpgradeSystem.Instance.GetUpgradeValue(UpgradeSystem.UpgradeType.FireRate);
-            damageLevel = (int)UpgradeSystem.Instance.GetUpgradeValue(UpgradeSystem.UpgradeType.Damage);
+            fireRateMultiplier = UpgradeSystem.Instance.GetUpgradeValue(UpgradeSystem.UpgradeType.FireRate);
+            damageBonus = (int)UpgradeSystem.Instance.GetUpgradeValue(UpgradeSystem.UpgradeType.Damage);
         }
 
         // Both values are rebuilt from the upgrade system instead of undoing the bonus. A
         // non-positive FireRate value falls back to baseFireRate.
-        fireRate = fireRateLevel > 0 ? baseFireRate / fireRateLevel : baseFireRate;
-        currentDamage = baseDamage + damageLevel;
+        fireRate = fireRateMultiplier > 0 ? baseFireRate / fireRateMultiplier : baseFireRate;
+        currentDamage = baseDamage + damageBonus;
     }
 
     /// <summary>

@@ -90,14 +90,14 @@ public class ShootingSceneSetup : MonoBehaviour
 
     private static Text StatusText(Transform parent, string name, int row, GameUIManager ui)
     {
-        GameObject obj = new GameObject(name + "Text");
-        obj.transform.SetParent(parent, false);
-        Text text = obj.AddComponent<Text>();
+        GameObject textObj = new GameObject(name + "Text");
+        textObj.transform.SetParent(parent, false);
+        Text text = textObj.AddComponent<Text>();
         text.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
         text.fontSize = ui.fontSize;
         text.color = ui.textColor;
         text.alignment = TextAnchor.UpperLeft;
-        RectTransform rt = obj.GetComponent<RectTransform>();
+        RectTransform rt = textObj.GetComponent<RectTransform>();
         rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0f, 1f);
         rt.anchoredPosition = new Vector2(20f, -20f - row * (ui.fontSize + 8f));
         rt.sizeDelta = new Vector2(400f, ui.fontSize + 8f);

@@ -1541,13 +1541,13 @@ public class StageManager : MonoBehaviour
         boss.SetSprites(idleSprites, moveDirSprites, allDie, spawnSprites, enableSprites, true);
     }
 
-    void LoadWhaleBossSprites(Boss boss, string folder, string bossName)
+    void LoadWhaleBossSprites(Boss boss, string folder, string baseName)
     {
         // Whale idle sheet: 4 frames per row, row 1 = float animation
         // Whale move sheet: 6 frames per row, row 1 = attack animation
 
-        Sprite[] idleRow = LoadAndSortSprites(folder + "/" + bossName + "_idle");
-        Sprite[] moveRow = LoadAndSortSprites(folder + "/" + bossName + "_move");
+        Sprite[] idleRow = LoadAndSortSprites(folder + "/" + baseName + "_idle");
+        Sprite[] moveRow = LoadAndSortSprites(folder + "/" + baseName + "_move");
 
         // Extract float animation (row 1, 4 frames)
         Sprite[] idleSprites = ExtractRowCustom(idleRow, 1, 4);
