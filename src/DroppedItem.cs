@@ -273,7 +273,7 @@ public class DroppedItem : MonoBehaviour
         else
         {
             // Standard item sin bob (amplitude 0.1)
-            sc = 1f + Mathf.Sin(bobTimer * 2f) * FLICKER_INTERVAL;
+            sc = 1f + Mathf.Sin(bobTimer * 2f) * 0.1f;
         }
 
         // This overwrites the scale set in Setup each frame, so the base values here decide the

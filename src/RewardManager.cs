@@ -652,7 +652,7 @@ public class RewardManager : MonoBehaviour
     /// </summary>
     public int GetCoinsEarnedThisRun() => totalCoins - coinsAtRunStart;
 
-    // === New Album/Achievement Stats ===
+    // === Album/Achievement Stats ===
     
     public void OnComboUpdate(int combo)
     {

@@ -418,8 +418,7 @@ public class ScorpionBoss : BaseBoss
         bcBody.size   = new Vector2(b.x * 0.75f, b.y * 0.42f);
         bcBody.offset = new Vector2(-b.x * 0.05f, -b.y * 0.08f);
         bcTail.size   = new Vector2(b.x * 0.25f, b.y * 0.65f);
-        // The tail offset's y factor uses FRAME_TIME, so its value is 0.12 of the scaled height.
-        bcTail.offset = new Vector2(b.x * 0.30f,  b.y * FRAME_TIME);
+        bcTail.offset = new Vector2(b.x * 0.30f,  b.y * 0.12f);
     }
 
     // ── BaseBoss interface ─────────────────────────────────────────────────────
