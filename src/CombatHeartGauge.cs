@@ -242,7 +242,7 @@ public class CombatHeartGauge : MonoBehaviour
         const float FRAME_H = 0.18697186f;     // frame height fraction
         // This is a fraction, not pixels: 0.18697 × 1.5 ≈ 0.28. The root therefore spans from
         // heartAnchorTop − 0.28 up to heartAnchorTop, reaching below heartAnchorBottom.
-        const float VIB_Y = FRAME_H * VIB_Y_COOLDOWN;  // root 높이 (canvas-height fraction)
+        const float ROOT_H = FRAME_H * 1.5f;  // root 높이 (canvas-height fraction)
         float heartAnchorBottom = barMinY - 0.03f;  // 비박스 하단 고정
         float heartAnchorTop = heartAnchorBottom + FRAME_H;
 
@@ -251,7 +251,7 @@ public class CombatHeartGauge : MonoBehaviour
         rootObj.transform.SetParent(canvasObj.transform, false);
 
         RectTransform rootRect = rootObj.AddComponent<RectTransform>();
-        rootRect.anchorMin = new Vector2(heartAnchorX - FRAME_HALF, heartAnchorTop - VIB_Y);
+        rootRect.anchorMin = new Vector2(heartAnchorX - FRAME_HALF, heartAnchorTop - ROOT_H);
         rootRect.anchorMax = new Vector2(heartAnchorX + FRAME_HALF, heartAnchorTop);
         rootRect.offsetMin = Vector2.zero;
         rootRect.offsetMax = Vector2.zero;
@@ -540,7 +540,7 @@ public class CombatHeartGauge : MonoBehaviour
             // Excited 페이즈: 4초간 얼굴 교체 + 상하좌우 흔들림
             skillTimer -= Time.deltaTime;
             // 8 Hz base; X runs at 1.3× so the sideways and vertical motion do not lock in step.
-            float t = Time.time * 8f * Mathf.PI * 2f;
+            float t = Time.time * VIB_FREQ * Mathf.PI * 2f;
             faceRect.anchoredPosition = new Vector2(
                 Mathf.Sin(t * 1.3f) * VIB_X_SK,
                 FACE_OFFSET_Y + Mathf.Sin(t) * VIB_Y_SK);

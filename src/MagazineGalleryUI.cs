@@ -43,10 +43,10 @@ public class MagazineGalleryUI : MonoBehaviour
     // ─── 상태 ───
     private List<GalleryItem> items = new List<GalleryItem>();
     private Sprite gridDefaultSprite;
-    private Image[] cellImages = new Image[9];
-    private Button[] cellButtons = new Button[9];
-    private Text[] cellLockTexts = new Text[9];
-    private Text[] cellPriceTexts = new Text[9];
+    private Image[] cellImages = new Image[PER_PAGE];
+    private Button[] cellButtons = new Button[PER_PAGE];
+    private Text[] cellLockTexts = new Text[PER_PAGE];
+    private Text[] cellPriceTexts = new Text[PER_PAGE];
     private GameObject fullscreenPanel;
     private Image fullscreenImage;
     private int currentPage, totalPages;
@@ -211,12 +211,12 @@ public class MagazineGalleryUI : MonoBehaviour
             for (int col = 0; col < COLS; col++)
             {
                 // Unity 앵커 계산 (Y 반전)
-                float anchYTop = (1080f - ROW_BOT[row]) / 1080f;  // Figma bottom → unity bottom
-                float anchYBot = (1080f - ROW_TOP[row]) / 1080f;  // Figma top    → unity top
+                float aMinY = (1080f - ROW_BOT[row]) / 1080f;  // Figma bottom → unity bottom
+                float aMaxY = (1080f - ROW_TOP[row]) / 1080f;  // Figma top    → unity top
                 float aMinX = COL_LEFT[col]    / 1920f;
                 float aMaxX = COL_RIGHT[col]   / 1920f;
-                Vector2 aMin = new Vector2(aMinX, anchYTop);
-                Vector2 aMax = new Vector2(aMaxX, anchYBot);
+                Vector2 aMin = new Vector2(aMinX, aMinY);
+                Vector2 aMax = new Vector2(aMaxX, aMaxY);
 
                 // Row-major cell index from 0 to 8; it must match the startIdx + i mapping in
                 // RefreshGrid and OnCellClicked.
@@ -452,17 +452,15 @@ public class MagazineGalleryUI : MonoBehaviour
         btn.targetGraphic = img;
         btn.onClick.AddListener(onClick);
 
-        Sprite idleSpr  = idle;
-        Sprite hoverSpr = hover;
         // Hover swapping uses an EventTrigger because the button's transition is None, so it has
         // no sprite-swap state of its own.
         var trigger = btnObj.AddComponent<EventTrigger>();
         var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
-        enter.callback.AddListener(_ => { img.sprite = hoverSpr; });
+        enter.callback.AddListener(_ => { img.sprite = hover; });
         trigger.triggers.Add(enter);
 
         var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
-        exit.callback.AddListener(_ => { img.sprite = idleSpr; });
+        exit.callback.AddListener(_ => { img.sprite = idle; });
         trigger.triggers.Add(exit);
     }
 

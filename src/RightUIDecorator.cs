@@ -216,11 +216,11 @@ public class RightUIDecorator : MonoBehaviour
         float bottomFraction = GameBoundary.Instance != null ? GameBoundary.Instance.BottomScreenFraction : (setup != null ? setup.hudBarMaxY : 0.22f);
         // This value is both the top of the bottom black bar and the bottom of the GameHUD panel,
         // so the two meet with no gap.
-        float leftSafeEdge = setup != null ? setup.hudBarMinY : 0.15f;
+        float bottomBarTop = setup != null ? setup.hudBarMinY : 0.15f;
         // This pad and the next are used as the horizontal anchors of the BGM title mask: 0.24 to
         // 0.76 of the panel width.
-        const float devInfoEdgePad = 0.24f;
-        const float powerArcEdgePad = 0.76f;
+        const float bgmMaskLeft = 0.24f;
+        const float bgmMaskRight = 0.76f;
         float topFraction = GameBoundary.Instance != null ? GameBoundary.Instance.TopScreenFraction : (setup != null ? setup.topBarMinY : 0.88f);
 
         // 외부 Scene HUD Canvas가 연결되어 있으면 하단 gameplay HUD만 생성한다.
@@ -231,15 +231,15 @@ public class RightUIDecorator : MonoBehaviour
 
             if (hudRootRef != null) hudRootRef.gameObject.SetActive(false); // start-HUD/menu lifetime hides gameplay HUD panel
 
-            float scDecorateHudMin = hudRootRef != null ? hudRootRef.anchorMin.y : leftSafeEdge;
-            float scDecorateHudMax = hudRootRef != null ? hudRootRef.anchorMax.y : bottomFraction;
+            float hudMinY = hudRootRef != null ? hudRootRef.anchorMin.y : bottomBarTop;
+            float hudMaxY = hudRootRef != null ? hudRootRef.anchorMax.y : bottomFraction;
 
             rootPanel = new GameObject("GameHUD");
             rootPanel.transform.SetParent(canvas.transform, false);
             RectTransform hudPanelRect = rootPanel.AddComponent<RectTransform>();
             // gameplay HUD only: bottom-left HUD enabled, stage/wave stays hidden
-            hudPanelRect.anchorMin = new Vector2(0f, scDecorateHudMin);
-            hudPanelRect.anchorMax = new Vector2(1f, scDecorateHudMax);
+            hudPanelRect.anchorMin = new Vector2(0f, hudMinY);
+            hudPanelRect.anchorMax = new Vector2(1f, hudMaxY);
             hudPanelRect.offsetMin = Vector2.zero;
             hudPanelRect.offsetMax = Vector2.zero;
             Image hudPanelImage = rootPanel.AddComponent<Image>();
@@ -247,13 +247,11 @@ public class RightUIDecorator : MonoBehaviour
             hudPanelImage.raycastTarget = false;
 
             float battleW = 1920f, battleH = 1080f;
-            float hudSectionH = (scDecorateHudMax - scDecorateHudMin) * (battleH / battleW);
-            float bgmTop = devInfoEdgePad;
-            float bgmBottom = powerArcEdgePad;
-            CreateBGMSection(rootPanel.transform, bgmTop, bgmBottom, hudSectionH);
+            float hudSectionH = (hudMaxY - hudMinY) * (battleH / battleW);
+            CreateBGMSection(rootPanel.transform, bgmMaskLeft, bgmMaskRight, hudSectionH);
 
             // FlopCDPlayer를 하단 HUD 높이에 맞춰 배치.
-            CreateFlopCDPlayer(canvas.transform, scDecorateHudMax);
+            CreateFlopCDPlayer(canvas.transform, hudMaxY);
 
             uiCreated = true;
             return;
@@ -301,7 +299,7 @@ public class RightUIDecorator : MonoBehaviour
         bottomBarImg.raycastTarget = false;
         RectTransform bottomBarRect = bottomBarObj.GetComponent<RectTransform>();
         bottomBarRect.anchorMin = new Vector2(0f, 0f);
-        bottomBarRect.anchorMax = new Vector2(1f, leftSafeEdge);
+        bottomBarRect.anchorMax = new Vector2(1f, bottomBarTop);
         bottomBarRect.offsetMin = Vector2.zero;
         bottomBarRect.offsetMax = Vector2.zero;
 
@@ -309,7 +307,7 @@ public class RightUIDecorator : MonoBehaviour
         rootPanel = new GameObject("GameHUD");
         rootPanel.transform.SetParent(canvasObj.transform, false);
         RectTransform panelRect = rootPanel.AddComponent<RectTransform>();
-        panelRect.anchorMin = new Vector2(0f, leftSafeEdge);
+        panelRect.anchorMin = new Vector2(0f, bottomBarTop);
         panelRect.anchorMax = new Vector2(1f, bottomFraction);
         panelRect.offsetMin = Vector2.zero;
         panelRect.offsetMax = Vector2.zero;
@@ -318,16 +316,14 @@ public class RightUIDecorator : MonoBehaviour
         panelImage.raycastTarget = false;
 
         // HUD BGM 배경 구간
-        float scDecorateBottomMin = leftSafeEdge, scDecorateBottomMax = bottomFraction;
-        float bwW = 1920f, bwH = 1080f;
+        float bottomMinY = bottomBarTop, bottomMaxY = bottomFraction;
+        float refW = 1920f, refH = 1080f;
         // This is the band height scaled by 1080/1920. For a 0.15–0.22 band, 0.07 × 0.5625 ≈
         // 0.039.
-        float bottomSectionH = (scDecorateBottomMax - scDecorateBottomMin) * (bwH / bwW);
-        float bgmTop2 = devInfoEdgePad;
-        float bgmBottom2 = powerArcEdgePad;
+        float bottomSectionH = (bottomMaxY - bottomMinY) * (refH / refW);
         // The title mask lives inside rootPanel. The CD player goes on the canvas itself, spanning
         // from the screen bottom to bottomFraction, so hiding rootPanel leaves it visible.
-        CreateBGMSection(rootPanel.transform, bgmTop2, bgmBottom2, bottomSectionH);
+        CreateBGMSection(rootPanel.transform, bgmMaskLeft, bgmMaskRight, bottomSectionH);
 
         // FlopCDPlayer를 하단 HUD 높이에 맞춰 배치.
         CreateFlopCDPlayer(canvasObj.transform, bottomFraction);
@@ -507,7 +503,7 @@ public class RightUIDecorator : MonoBehaviour
     }
 
     // ==================== PWR 게이지 ====================
-    void CreatePowerBar(Transform parent, float bX, float pX)
+    void CreatePowerBar(Transform parent, float xMin, float xMax)
     {
         for (int i = parent.childCount - 1; i >= 0; i--)
         {
@@ -524,8 +520,8 @@ public class RightUIDecorator : MonoBehaviour
         bgImg.raycastTarget = false;
 
         RectTransform bgRect = bgObj.GetComponent<RectTransform>();
-        bgRect.anchorMin = new Vector2(bX, 0f);
-        bgRect.anchorMax = new Vector2(pX, 1f);
+        bgRect.anchorMin = new Vector2(xMin, 0f);
+        bgRect.anchorMax = new Vector2(xMax, 1f);
         bgRect.offsetMin = Vector2.zero;
         bgRect.offsetMax = Vector2.zero;
 
@@ -587,7 +583,7 @@ public class RightUIDecorator : MonoBehaviour
 
 
     // ==================== BGM 구간 (Settings 동일 스타일) ====================
-    void CreateBGMSection(Transform parent, float xMin, float xMax, float btnW)
+    void CreateBGMSection(Transform parent, float xMin, float xMax, float sectionH)
     {
         // 기존 오브젝트 정리
         for (int i = parent.childCount - 1; i >= 0; i--)

@@ -284,7 +284,7 @@ public class UpgradeTestLayout : MonoBehaviour
 
         // Anchors are in panel space, 0..1 from the bottom up, so rowTop[i] is always above
         // rowBot[i].
-        for (int i = 0; i < 7; i++) {
+        for (int i = 0; i < ROWS; i++) {
             // Normalized panel coords (0..1)
             float tTop = rowTop[i];
             float tBot = rowBot[i];
@@ -377,7 +377,7 @@ public class UpgradeTestLayout : MonoBehaviour
         for (int b = 0; b < count; b++) {
             // The step equals BOX_W + BOX_GAP = 0.037109375. Box 4 spans 0.6595–0.6888, left of
             // BTN_L (0.787).
-            float xL = BOX_START_X + b * (0.029296875f + 0.0078125f);
+            float xL = BOX_START_X + b * (BOX_W + BOX_GAP);
             // Box image
             Vector2 aMin = new Vector2(xL, boxCY - boxHH);
             Vector2 aMax = new Vector2(xL + BOX_W, boxCY + boxHH);
@@ -689,7 +689,7 @@ public class UpgradeTestLayout : MonoBehaviour
             // The top-right world corner gives maxX and maxY.
             mouseOnPanel = mPos.x >= minX && mPos.x <= maxX && mPos.y >= minY && mPos.y <= maxY;
             // Left trigger: left 8% of screen width (no max constraint — works on any resolution)
-            float triggerMaxX = Screen.width * 0.08f;
+            float triggerMaxX = Screen.width * LEFT_TRIGGER_FRAC;
             // Re-entry strip covers the left 8% of the screen width.
             mouseInLeftTrigger = mPos.x < triggerMaxX;
         }
@@ -784,7 +784,7 @@ public class UpgradeTestLayout : MonoBehaviour
 
     void SyncFromUpgradeSystem()
     {
-        for (int i = 0; i < 7; i++) {
+        for (int i = 0; i < ROWS; i++) {
             int actual = 0;
             if (UpgradeSystem.Instance != null) {
                 UpgradeSystem.UpgradeData d = UpgradeSystem.Instance.GetUpgrade(rowUpgradeType[i]);
@@ -831,7 +831,7 @@ public class UpgradeTestLayout : MonoBehaviour
         if (UpgradeSystem.Instance != null)
             UpgradeSystem.Instance.ResetSkillsAndRefund();
         // Then reset all UI boxes to empty
-        for (int i = 0; i < 7; i++) {
+        for (int i = 0; i < ROWS; i++) {
             for (int b = 0; b < maxBoxes[i]; b++) {
                 boxImgs[i][b].sprite = boxEmptySprite;
                 boxNumTexts[i][b].color = numEmptyColor;
