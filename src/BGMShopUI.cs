@@ -604,20 +604,20 @@ public class BGMShopUI : MonoBehaviour
             if (child == null || !child.name.StartsWith("TapeSlot_")) continue;
 
             // Compute world center from the child's center-anchor pair on the shelf's local space
-            float camX  = (child.anchorMin.x + child.anchorMax.x) * 0.5f * sw - sw * 0.5f;
-            float camY  = (child.anchorMin.y + child.anchorMax.y) * 0.5f * sh - sh * 0.5f;
-            float world = camX + child.anchoredPosition.x;
-            float worldY = camY + child.anchoredPosition.y;
+            float anchorX = (child.anchorMin.x + child.anchorMax.x) * 0.5f * sw - sw * 0.5f;
+            float anchorY = (child.anchorMin.y + child.anchorMax.y) * 0.5f * sh - sh * 0.5f;
+            float worldX = anchorX + child.anchoredPosition.x;
+            float worldY = anchorY + child.anchoredPosition.y;
 
             // Bake 110×60 rect from the world center
-            child.anchorMin = new Vector2((world - 55f + sw * 0.5f) / sw, (worldY - 30f + sh * 0.5f) / sh);
-            child.anchorMax = new Vector2((world + 55f + sw * 0.5f) / sw, (worldY + 30f + sh * 0.5f) / sh);
+            child.anchorMin = new Vector2((worldX - 55f + sw * 0.5f) / sw, (worldY - 30f + sh * 0.5f) / sh);
+            child.anchorMax = new Vector2((worldX + 55f + sw * 0.5f) / sw, (worldY + 30f + sh * 0.5f) / sh);
             // Zero offsets make the rect exactly the anchor box, so the slot now scales with the
             // shelf.
             child.anchoredPosition = Vector2.zero;
             child.sizeDelta        = Vector2.zero;
 
-            Debug.Log($"[BGMShopUI] {child.name}  cx={world:F1}  cy={worldY:F1}  " +
+            Debug.Log($"[BGMShopUI] {child.name}  cx={worldX:F1}  cy={worldY:F1}  " +
                       $"anchorMin=({child.anchorMin.x:F4}, {child.anchorMin.y:F4})  " +
                       $"anchorMax=({child.anchorMax.x:F4}, {child.anchorMax.y:F4})");
             baked++;
@@ -702,7 +702,7 @@ public class BGMShopUI : MonoBehaviour
             // Used when rowSteps has fewer entries than rowStartCenters.
             float step   = (rowSteps != null && r < rowSteps.Length) ? rowSteps[r] : 111.625f; // fallback: legacy uniform step
 
-            for (int s = 0; s < (int)slotsPerRow; s++)
+            for (int s = 0; s < slotsPerRow; s++)
             {
                 float cx = rowX + s * step;
 

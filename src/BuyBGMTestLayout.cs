@@ -337,8 +337,7 @@ public class BuyBGMTestLayout : MonoBehaviour {
             rowBtn.onClick.AddListener(() => { OnRowClicked(capturedIndex); });
 
             EventTrigger rowTrigger = rowObj.AddComponent<EventTrigger>();
-            GameObject capturedFrame = frameObj;
-            AddHoverEvents(rowTrigger, capturedFrame);
+            AddHoverEvents(rowTrigger, frameObj);
 
             // Title, price and status are siblings of the row rather than children, and have
             // raycastTarget off. Clicks and hover therefore land on the row object alone.

@@ -30,9 +30,9 @@ public class CharacterFrameUI : MonoBehaviour {
         Sprite girlSprite=LoadSprite(PATH_GIRL);
         // Panel height in reference pixels that keeps the frame art's width/height ratio:
         // 0.22*1920=422.4, /0.70539033 ≈ 598.8, so the bottom anchor is 1-598.8/1080 ≈ 0.446.
-        float pw=PANEL_RIGHT*REF_RES.x/FRAME_NATIVE_ASPECT;
+        float panelHeight=PANEL_RIGHT*REF_RES.x/FRAME_NATIVE_ASPECT;
         float pxLeft=0f;
-        float pyBottom=1f-pw/REF_RES.y;
+        float pyBottom=1f-panelHeight/REF_RES.y;
         float pxRight=PANEL_RIGHT;
         float pyTop=1f;
         MakePanelLayer("CharFrameBackCanvas",SORT_BACK,pxLeft,pyBottom,pxRight,pyTop,backSprite,Color.white);
@@ -78,11 +78,11 @@ public class CharacterFrameUI : MonoBehaviour {
 
         float sourceAspect=girlSprite.rect.width/girlSprite.rect.height;
         // Inner window size in reference pixels.
-        float winU=(ox1-ox0)*REF_RES.x;
-        float winV=(oy1-oy0)*REF_RES.y;
+        float winW=(ox1-ox0)*REF_RES.x;
+        float winH=(oy1-oy0)*REF_RES.y;
         // Height of the full-width figure relative to the window height; the figure is
         // pinned to the top and the mask clips whatever hangs below.
-        float heightFrac=winU/sourceAspect/winV;
+        float heightFrac=winW/sourceAspect/winH;
 
         GameObject girlGO=new GameObject("GirlStanding");
         girlGO.transform.SetParent(clip.transform,false);

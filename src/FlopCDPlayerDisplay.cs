@@ -318,11 +318,11 @@ public class FlopCDPlayerDisplay : MonoBehaviour
         float iconH  = icon.rect.height;
 
         // ── アンカー計算 ──
-        float cx_ = (cx - iconW / 2) / PLAYER_W;
+        float cx1 = (cx - iconW / 2) / PLAYER_W;
         float cx2 = (cx + iconW / 2) / PLAYER_W;
         // Y grows downward in the art but upward in anchors, so the smaller art Y turns into the
         // higher anchor, which is why cy2 becomes anchorMin.
-        float cy_ = 1f - (cy - iconH / 2) / PLAYER_H;
+        float cy1 = 1f - (cy - iconH / 2) / PLAYER_H;
         float cy2 = 1f - (cy + iconH / 2) / PLAYER_H;
 
         // ── オブジェクト生成（親の下に直接配置） ──
@@ -334,8 +334,8 @@ public class FlopCDPlayerDisplay : MonoBehaviour
         img.preserveAspect = true;
 
         var rt = sprObj.GetComponent<RectTransform>();
-        rt.anchorMin = new Vector2(cx_, cy2);
-        rt.anchorMax = new Vector2(cx2, cy_);
+        rt.anchorMin = new Vector2(cx1, cy2);
+        rt.anchorMax = new Vector2(cx2, cy1);
         rt.offsetMin = rt.offsetMax = Vector2.zero;
     }
 
@@ -603,21 +603,21 @@ public class FlopCDPlayerDisplay : MonoBehaviour
 
     Image CreateButtonImage(RectTransform parent, string name, Sprite sprite, float cx, float cy, float w, float h)
     {
-        float cx_ = (cx - w / 2) / PLAYER_W;
+        float cx1 = (cx - w / 2) / PLAYER_W;
         float cx2 = (cx + w / 2) / PLAYER_W;
-        float cy_ = 1f - (cy - h / 2) / PLAYER_H;
+        float cy1 = 1f - (cy - h / 2) / PLAYER_H;
         float cy2 = 1f - (cy + h / 2) / PLAYER_H;
 
-        GameObject obj = new GameObject(name);
-        obj.transform.SetParent(parent, false);
-        Image img = obj.AddComponent<Image>();
+        GameObject btnObj = new GameObject(name);
+        btnObj.transform.SetParent(parent, false);
+        Image img = btnObj.AddComponent<Image>();
         img.sprite = sprite;
         img.raycastTarget = true;
         img.preserveAspect = false;
 
-        RectTransform rt = obj.GetComponent<RectTransform>();
-        rt.anchorMin = new Vector2(cx_, cy2);
-        rt.anchorMax = new Vector2(cx2, cy_);
+        RectTransform rt = btnObj.GetComponent<RectTransform>();
+        rt.anchorMin = new Vector2(cx1, cy2);
+        rt.anchorMax = new Vector2(cx2, cy1);
         rt.offsetMin = Vector2.zero;
         rt.offsetMax = Vector2.zero;
 

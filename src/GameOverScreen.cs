@@ -71,16 +71,16 @@ public class GameOverScreen : MonoBehaviour
 
     private void CreateText(Transform parent, string text, Vector2 position, int fontSize, Color color)
     {
-        GameObject obj = new GameObject("Text_" + text);
-        obj.transform.SetParent(parent, false);
-        Text t = obj.AddComponent<Text>();
+        GameObject textObj = new GameObject("Text_" + text);
+        textObj.transform.SetParent(parent, false);
+        Text t = textObj.AddComponent<Text>();
         t.text = text;
         t.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
         t.fontSize = fontSize;
         t.fontStyle = FontStyle.Bold;
         t.color = color;
         t.alignment = TextAnchor.MiddleCenter;
-        RectTransform rect = obj.GetComponent<RectTransform>();
+        RectTransform rect = textObj.GetComponent<RectTransform>();
         rect.anchorMin = new Vector2(0.5f, 0.5f);
         rect.anchorMax = new Vector2(0.5f, 0.5f);
         rect.anchoredPosition = position;

@@ -161,7 +161,7 @@ public class MagazineShelfUI : MonoBehaviour
         // Calling it again is a no-op while an instance exists.
         if (instance != null) return;
         var go = new GameObject("MagazineShelfOverlay");
-        var comp = go.AddComponent<MagazineShelfUI>();
+        go.AddComponent<MagazineShelfUI>();
         // Awake already built UI — disable so no frame is missed during show
         go.SetActive(false);
     }
@@ -405,7 +405,7 @@ public class MagazineShelfUI : MonoBehaviour
         sc.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
         sc.referenceResolution = new Vector2(1920, 1080);
 
-        var gr = popupCanvasObj.AddComponent<GraphicRaycaster>();
+        popupCanvasObj.AddComponent<GraphicRaycaster>();
 
         // Dimmer
         var dim = new GameObject("Dimmer");

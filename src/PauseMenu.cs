@@ -529,18 +529,18 @@ public partial class PauseMenu : MonoBehaviour
         // BGM slider
         CreateText(settingsPanel.transform, "BGM", new Vector2(0, 110), 32, FontStyle.Normal, UITheme.TextColor);
 
-        GameObject bgmBubble = new GameObject("BGMSliderBg");
-        bgmBubble.transform.SetParent(settingsPanel.transform, false);
-        Image bgmBgImage = bgmBubble.AddComponent<Image>();
+        GameObject bgmSliderObj = new GameObject("BGMSliderBg");
+        bgmSliderObj.transform.SetParent(settingsPanel.transform, false);
+        Image bgmBgImage = bgmSliderObj.AddComponent<Image>();
         if (progressBgSprite != null) { bgmBgImage.sprite = progressBgSprite; bgmBgImage.color = Color.white; }
         else bgmBgImage.color = new Color(0.1f, 0.15f, 0.2f);
-        bgmSliderBg = bgmBubble.GetComponent<RectTransform>();
+        bgmSliderBg = bgmSliderObj.GetComponent<RectTransform>();
         bgmSliderBg.anchorMin = new Vector2(0.5f, 0.5f); bgmSliderBg.anchorMax = new Vector2(0.5f, 0.5f);
         bgmSliderBg.anchoredPosition = new Vector2(0, 60);
         bgmSliderBg.sizeDelta = new Vector2(350, 30);
 
         GameObject bgmFill = new GameObject("BGMSliderFill");
-        bgmFill.transform.SetParent(bgmBubble.transform, false);
+        bgmFill.transform.SetParent(bgmSliderObj.transform, false);
         bgmFillImage = bgmFill.AddComponent<Image>();
         if (progressFgSprite != null) { bgmFillImage.sprite = progressFgSprite; bgmFillImage.color = Color.white; }
         else bgmFillImage.color = new Color(0.2f, 0.7f, 0.9f);
@@ -566,18 +566,18 @@ public partial class PauseMenu : MonoBehaviour
         // SFX slider
         CreateText(settingsPanel.transform, "Effects", new Vector2(0, -40), 32, FontStyle.Normal, UITheme.TextColor);
 
-        GameObject sfxBubble = new GameObject("SFXSliderBg");
-        sfxBubble.transform.SetParent(settingsPanel.transform, false);
-        Image sfxBgImage = sfxBubble.AddComponent<Image>();
+        GameObject sfxSliderObj = new GameObject("SFXSliderBg");
+        sfxSliderObj.transform.SetParent(settingsPanel.transform, false);
+        Image sfxBgImage = sfxSliderObj.AddComponent<Image>();
         if (progressBgSprite != null) { sfxBgImage.sprite = progressBgSprite; sfxBgImage.color = Color.white; }
         else sfxBgImage.color = new Color(0.1f, 0.15f, 0.2f);
-        sfxSliderBg = sfxBubble.GetComponent<RectTransform>();
+        sfxSliderBg = sfxSliderObj.GetComponent<RectTransform>();
         sfxSliderBg.anchorMin = new Vector2(0.5f, 0.5f); sfxSliderBg.anchorMax = new Vector2(0.5f, 0.5f);
         sfxSliderBg.anchoredPosition = new Vector2(0, -90);
         sfxSliderBg.sizeDelta = new Vector2(350, 30);
 
         GameObject sfxFill = new GameObject("SFXSliderFill");
-        sfxFill.transform.SetParent(sfxBubble.transform, false);
+        sfxFill.transform.SetParent(sfxSliderObj.transform, false);
         sfxFillImage = sfxFill.AddComponent<Image>();
         if (progressFgSprite != null) { sfxFillImage.sprite = progressFgSprite; sfxFillImage.color = Color.white; }
         else sfxFillImage.color = new Color(0.2f, 0.7f, 0.9f);

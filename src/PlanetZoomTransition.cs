@@ -137,8 +137,7 @@ public class PlanetZoomTransition : MonoBehaviour
         if (btn != null)
         {
             // For textured GlobeButtons, read current size from GlobeQuad
-            float qs = quadT.localScale.y;
-            startSize = qs;
+            startSize = quadT.localScale.y;
         }
 
         // Quad X scale must preserve texture aspect ratio

@@ -14,9 +14,9 @@ public class SheetDisplayTest : MonoBehaviour
         Camera cam = Camera.main;
         // Full visible height in world units, twice orthographicSize; falls back to 10 when there
         // is no main camera.
-        float orthoSize = cam != null ? cam.orthographicSize * 2f : 10f;
+        float viewHeight = cam != null ? cam.orthographicSize * 2f : 10f;
         // One sixth of the view height with a 5% margin; used as each sheet's scale.
-        float cellSize  = orthoSize / 6f * 0.95f;
+        float cellSize  = viewHeight / 6f * 0.95f;
         for (int i = 0; i < sheetNames.Length; i++)
         {
             string path = folder + sheetNames[i];

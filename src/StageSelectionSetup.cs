@@ -182,8 +182,8 @@ public class StageSelectionSetup : MonoBehaviour
                 // The sprite is scaled to fit fully inside the view using the smaller axis ratio,
                 // then halved. For example, a 10x5.625 view with a 6x4 sprite gives min(1.67,
                 // 1.41) * 0.5 ≈ 0.70.
-                float rs = Mathf.Min(scaleFromWidth, scaleFromHeight) * 0.50f;
-                raiderGO.transform.localScale = new Vector3(rs, rs, 1f);
+                float raiderScale = Mathf.Min(scaleFromWidth, scaleFromHeight) * 0.50f;
+                raiderGO.transform.localScale = new Vector3(raiderScale, raiderScale, 1f);
             }
             FollowMouse follower = raiderGO.AddComponent<FollowMouse>();
             // Must match the localPosition z above so following the mouse does not change depth.
