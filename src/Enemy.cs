@@ -120,9 +120,6 @@ public class Enemy : MonoBehaviour
         if (isDead)
         {
             UpdateAnimation();
-            // Without death frames the clip never ends, so the return is scheduled here.
-            if ((deathSprites == null || deathSprites.Length == 0) && !IsInvoking("ReturnToPool"))
-                Invoke("ReturnToPool", 0.5f);
             return;
         }
 
@@ -316,6 +313,9 @@ public class Enemy : MonoBehaviour
         if (newState == EnemyState.Death)
         {
             isDead = true;
+            // Without death frames the clip never ends, so the return is scheduled here, once.
+            if ((deathSprites == null || deathSprites.Length == 0) && !IsInvoking("ReturnToPool"))
+                Invoke("ReturnToPool", 0.5f);
         }
         
         Sprite[] sprites = GetCurrentStateSprites();
